@@ -4,6 +4,7 @@ using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using MelroBex.SolveriaGeometry;
 using MelroBex.UserData;
+using Solveria.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,7 +35,7 @@ namespace Solveria.Addon
 
             FilteredElementCollector collector = new FilteredElementCollector(doc).WherePasses(GetElementFilter());
             using (SolveriaUserData ud = new SolveriaUserData()) {
-                foreach (Element element in collector)
+                foreach (Autodesk.Revit.DB.Element element in collector)
                 {
                     element.BT_GetUserData(ud);
                     if (!ud.IsDefault() && ud.HasElementSynchronization())
@@ -184,7 +185,7 @@ namespace Solveria.Addon
             {
                 foreach (ElementId eid in elementsIds)
                 {
-                    Element element = doc.GetElement(eid);
+                    Autodesk.Revit.DB.Element element = doc.GetElement(eid);
                     if (element != null)
                     {
                         element.BT_GetUserData(ud);
@@ -253,7 +254,7 @@ namespace Solveria.Addon
                 return -1;
             }
             
-            Element element = doc.GetElement(elementId);
+            Autodesk.Revit.DB.Element element = doc.GetElement(elementId);
             if (element == null)
             {
                 foreach (ElementSynchronisationInfo info in targets.Values)
@@ -280,7 +281,7 @@ namespace Solveria.Addon
                 var hosted = GetElementHostPrameter(element, out double hostParam, out double width, out bool hostFlipped);
                 foreach (ElementSynchronisationInfo info in targets.Values)
                 {
-                    Element target = doc.GetElement(info.TargetElement.ElementId());
+                    Autodesk.Revit.DB.Element target = doc.GetElement(info.TargetElement.ElementId());
                     if (target == null)
                     {
                         continue;
@@ -342,18 +343,18 @@ namespace Solveria.Addon
                             
                     XYZ positionOffset = new Point3D(info.PositionOffsetX, info.PositionOffsetY, info.PositionOffsetZ).ToInternalXYZ();
 
-                    if (info.SyncPosition == TPositionSynchronisation.PositionAbsolute)
+                    if (info.SyncPosition == TPositionSynchronisation.EPositionSyncCartesian)
                     {
                         position += positionOffset;
                         SetElementPosition(target, position);
                     }
-                    else if (info.SyncPosition == TPositionSynchronisation.PositionRelative)
+                    else if (info.SyncPosition == TPositionSynchronisation.EPositionSyncPlane)
                     {
                         XYZ offset = Transform.CreateRotation(XYZ.BasisX, inclination).Multiply(Transform.CreateRotation(XYZ.BasisZ, rotation)).OfPoint(positionOffset);
                         position += offset;
                         SetElementPosition(target, position);
                     }
-                    else if (info.SyncPosition == TPositionSynchronisation.PositionElevation)
+                    else if (info.SyncPosition == TPositionSynchronisation.EPositionSyncElevation)
                     {
                         SetElementElevation(target, position.Z);
                     }
@@ -368,7 +369,7 @@ namespace Solveria.Addon
             return 0;
         }
 
-        private void SetElementHeight(Element target, double height)
+        private void SetElementHeight(Autodesk.Revit.DB.Element target, double height)
         {
             if (target is FamilyInstance fi)
             {
@@ -387,7 +388,7 @@ namespace Solveria.Addon
             }
         }
 
-        private void SetElementLength(Element target, double length)
+        private void SetElementLength(Autodesk.Revit.DB.Element target, double length)
         {
             if (target is FamilyInstance fi)
             {
@@ -405,7 +406,7 @@ namespace Solveria.Addon
             }
         }
 
-        private void SetElementFlipped(Element target, bool v)
+        private void SetElementFlipped(Autodesk.Revit.DB.Element target, bool v)
         {
             if (target is Wall wall)
             {
@@ -424,11 +425,11 @@ namespace Solveria.Addon
             }
         }
 
-        private void SetElementHostParameter(Element target, double v)
+        private void SetElementHostParameter(Autodesk.Revit.DB.Element target, double v)
         {
         }
 
-        private bool GetElementHostPrameter(Element element, out double hostParam, out double width, out bool hostFlipped)
+        private bool GetElementHostPrameter(Autodesk.Revit.DB.Element element, out double hostParam, out double width, out bool hostFlipped)
         {
             hostParam = 0;
             width = 0;
@@ -533,7 +534,7 @@ namespace Solveria.Addon
             return Math.Atan2(b.Y - a.Y, dx);
         }
 
-        private bool IsElementFlipped(Element element)
+        private bool IsElementFlipped(Autodesk.Revit.DB.Element element)
         {
             if (element is Wall)
             {
@@ -551,7 +552,7 @@ namespace Solveria.Addon
             return false;
         }
 
-        private double GetElementRotation(Element element)
+        private double GetElementRotation(Autodesk.Revit.DB.Element element)
         {
             if (element is Wall wall)
             {
@@ -599,13 +600,13 @@ namespace Solveria.Addon
             return 0;
         }
 
-        private double GetElementInclination(Element element)
+        private double GetElementInclination(Autodesk.Revit.DB.Element element)
         {
             return 0; // Ignore everything else for now
         }
 
 #pragma warning disable CA1822 // Mark members as static
-        private double GetElementLength(Element element)
+        private double GetElementLength(Autodesk.Revit.DB.Element element)
         {
             if (element is FamilyInstance fi)
             {
@@ -620,7 +621,7 @@ namespace Solveria.Addon
             return 0;
         }
 
-        private double GetElementHeight(Element element)
+        private double GetElementHeight(Autodesk.Revit.DB.Element element)
         {
             if (element is FamilyInstance fi)
             {
@@ -665,7 +666,7 @@ namespace Solveria.Addon
         }
 #pragma warning restore CA1822 // Mark members as static
 
-        private XYZ GetElementPosition(Element element, double portion, bool percentPortion, int reference, double zPortion)
+        private XYZ GetElementPosition(Autodesk.Revit.DB.Element element, double portion, bool percentPortion, int reference, double zPortion)
         {
             XYZ res = null;
 
@@ -765,7 +766,7 @@ namespace Solveria.Addon
             return Math.Abs(a - b) < 1e-9;
         }
 
-        private void SetElementRotation(Element element, double rotation)
+        private void SetElementRotation(Autodesk.Revit.DB.Element element, double rotation)
         {
             var thisRot = GetElementRotation(element);
 
@@ -775,7 +776,7 @@ namespace Solveria.Addon
             }
         }
 
-        private void SetElementInclination(Element element, double inclination)
+        private void SetElementInclination(Autodesk.Revit.DB.Element element, double inclination)
         {
             var thisIncl = GetElementInclination(element);
 
@@ -785,7 +786,7 @@ namespace Solveria.Addon
             }
         }
 
-        private void SetElementPosition(Element element, XYZ position)
+        private void SetElementPosition(Autodesk.Revit.DB.Element element, XYZ position)
         {
             var thisPos = GetElementPosition(element, 0, false, -9999, 0);
 
@@ -795,7 +796,7 @@ namespace Solveria.Addon
             }
         }
 
-        private void SetElementElevation(Element element, double elevation)
+        private void SetElementElevation(Autodesk.Revit.DB.Element element, double elevation)
         {
             var thisPos = GetElementPosition(element, 0, false, -9999, 0);
 

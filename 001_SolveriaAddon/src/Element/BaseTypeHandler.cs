@@ -109,7 +109,7 @@ namespace Solveria.Addon.Element
         placement.AppendRelation(new TRelation
         {
           SiblingId = wallId.IntegerValue,
-          Type = TRelationType.Connect
+          Type = TRelationType.Intersection
         });
       }
     }

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using Autodesk.Revit.DB;
 
 using Solveria.Common;
-using Solveria.Common.Geometry;
-using Solveria.Common.Exceptions;
 
 using MelroBex.Handlers;
 using MelroBex.Handlers.Element;
@@ -19,7 +17,7 @@ namespace Solveria.Addon.Element {
 		public FloorHandler( ElementHandler baseHandler, AttributeHandler attributeHandler) : base( baseHandler, attributeHandler) {}
 		
 		public TElementOperation GetFeatures( TElementType aType) {
-			return TElementOperation.teoReadInformation | TElementOperation.teoReadUserAttributes;
+			return TElementOperation.List | TElementOperation.Get;
 		}
 		
 		public void GetSlabInfo( DetailsType details, ref TSlabInfo info) {
@@ -27,7 +25,7 @@ namespace Solveria.Addon.Element {
 				if( aF == null)
 					throw new Exception();
 				this.DumpHostElementsCommon( details, aF, info);
-				if( details.HasFlag( DetailsType.dtQuantities)) {
+				if( details.HasFlag( DetailsType.Quantities)) {
 					info.Quantities.TopSurface.Net		= aF.BT_NetArea();
 					info.Quantities.BottomSurface.Net	= aF.BT_NetArea();
 					double[] aGross	= aF.BT_GrossAreaVolume();

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Autodesk.Revit.DB;
 
 using Solveria.Common;
-using Solveria.Common.Exceptions;
 
 using MelroBex.Handlers;
 using MelroBex.Handlers.Element;
@@ -28,7 +27,7 @@ namespace Solveria.Addon.Element {
 		}
 
 		public TElementOperation GetFeatures( TElementType aType) {
-			return TElementOperation.teoReadInformation | TElementOperation.teoReadUserAttributes | TElementOperation.teoReadGeometry;
+			return TElementOperation.List | TElementOperation.Get;
 		}
 		
 		public void GetOpeningInfo( DetailsType details, ref TOpeningInfo info) {
@@ -36,7 +35,7 @@ namespace Solveria.Addon.Element {
 				if( aO == null)
 					throw new ArgumentException( "Opening not found: " + info.Header.Id);
 				this.DumpElementsCommon( details, aO.Host, info);
-				if( details.HasFlag( DetailsType.dtGeometry)) {
+				if( details.HasFlag( DetailsType.Geometry)) {
 					if( aO.Host as Wall != null)
 						info.Geometry.OutlineNormal	= ExtentionMethods.ToPoint3D( ( aO.Host as Wall).Orientation);
 					this.DumpGeometry( aO.get_Geometry( new Autodesk.Revit.DB.Options()), info.Geometry);
@@ -54,14 +53,14 @@ namespace Solveria.Addon.Element {
 				double aHeight	= UnitUtils.ConvertFromInternalUnits( aHoleBB.Max.Z - aHoleBB.Min.Z, UnitTypeId.Meters);
 				double aWidth	= UnitUtils.ConvertFromInternalUnits( Math.Abs( aHoleBB.Max.Y - aHoleBB.Min.Y), UnitTypeId.Meters);
 				
-				if( details.HasFlag( DetailsType.dtUserAttributes)) {
+				if( details.HasFlag( DetailsType.Attributes)) {
 					info.Attributes.Name		= aO.Name;
 					info.Attributes.Height		= aHeight;
 					info.Attributes.Width		= aWidth;
 					info.Attributes.HasReveal	= false;
 				}
 				
-				if( details.HasFlag( DetailsType.dtPlacement)) {
+				if( details.HasFlag( DetailsType.Placement)) {
 					XYZ aOMiddle	= ( aO.BoundaryRect[0] + aO.BoundaryRect[1]) / 2d;
 					if( aO.Host.Location is LocationCurve) {
 						var aLC		= aO.Host.Location as LocationCurve;
@@ -83,7 +82,7 @@ namespace Solveria.Addon.Element {
 					
 					info.Placement.Lower				= UnitUtils.ConvertFromInternalUnits( aHoleBB.Min.Z, UnitTypeId.Meters);
 					info.Placement.DirectionZFollowsWall= false;
-					info.Placement.FixPoint				= TFixPoint.fpButt;
+					info.Placement.FixPoint				= TFixPoint.EFixPointCenter;
 
 					info.Placement.ShapeType			= aO.IsRectBoundary ? TOpeningShapeType.ost_Rectangular : TOpeningShapeType.ost_none;
 					info.Placement.Vertical				= !( aO.Host as Wall != null);

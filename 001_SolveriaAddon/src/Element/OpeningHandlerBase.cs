@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Autodesk.Revit.DB;
 
 using Solveria.Common;
-using Solveria.Common.Exceptions;
 
 using MelroBex.Handlers;
 using MelroBex.Handlers.Element;
@@ -39,7 +38,7 @@ namespace Solveria.Addon.Element {
 					throw new ArgumentException( "Instance not found: " + info.Header.Id);
 
 				this.DumpElementsCommon( details, aOInst, info);
-				if( details.HasFlag( DetailsType.dtGeometry)) {
+				if( details.HasFlag( DetailsType.Geometry)) {
 					info.Geometry.OutlineNormal	= ExtentionMethods.ToPoint3D( aOInst.FacingOrientation);
 					this.DumpGeometry( aOInst.Symbol.get_Geometry( new Options() { IncludeNonVisibleObjects = true}), info.Geometry);
 				}
@@ -49,7 +48,7 @@ namespace Solveria.Addon.Element {
 
 				double aBaseHeight		= 0;
 				
-				if( details.HasFlag( DetailsType.dtUserAttributes)) {
+				if( details.HasFlag( DetailsType.Attributes)) {
 					attributes.Name	= aOInst.Symbol.Family.Name;
 					
 					double aOriRotation;
@@ -88,7 +87,7 @@ namespace Solveria.Addon.Element {
 					attributes.Width	= aWidth;
 				}
 				
-				if( details.HasFlag( DetailsType.dtPlacement)) {
+				if( details.HasFlag( DetailsType.Placement)) {
 					if( aOInst.Host.Location is LocationCurve) {
 						var aLC	= aOInst.Host.Location as LocationCurve;
 						placement.ObjectLocation	= aOInst.HostParameter - aLC.Curve.GetEndParameter(0);
@@ -100,13 +99,13 @@ namespace Solveria.Addon.Element {
 					placement.DirectionY				= aOInst.FacingOrientation.Y;
 					placement.Lower						= aOpHeight;
 					placement.DirectionZFollowsWall		= false;
-					placement.FixPoint					= TFixPoint.fpButt;
+					placement.FixPoint					= TFixPoint.EFixPointCenter;
 				}
 			}
 		}
 		
 		public TElementOperation GetFeatures( TElementType aType) {
-			return TElementOperation.teoReadInformation | TElementOperation.teoReadUserAttributes | TElementOperation.teoReadGeometry;
+			return TElementOperation.List | TElementOperation.Get;
 		}
 		
 		protected IEnumerable<string> ListElements() {

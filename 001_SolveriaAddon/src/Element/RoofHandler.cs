@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using Autodesk.Revit.DB;
 
 using Solveria.Common;
-using Solveria.Common.Geometry;
-using Solveria.Common.Exceptions;
 
 using MelroBex.Handlers;
 using MelroBex.Handlers.Element;
@@ -18,7 +16,7 @@ namespace Solveria.Addon.Element {
 		public RoofHandler( ElementHandler baseHandler, AttributeHandler attributeHandler) : base( baseHandler, attributeHandler) {}
 		
 		public TElementOperation GetFeatures( TElementType aType) {
-			return TElementOperation.teoReadInformation | TElementOperation.teoReadUserAttributes;
+			return TElementOperation.List | TElementOperation.Get;
 		}
 		
 		public void GetRoofInfo( DetailsType details, ref TRoofInfo info) {
@@ -26,7 +24,7 @@ namespace Solveria.Addon.Element {
 				if( aR == null)
 					throw new Exception();
 				this.DumpHostElementsCommon( details, aR, info);
-				if( details.HasFlag( DetailsType.dtQuantities)) {
+				if( details.HasFlag( DetailsType.Quantities)) {
 					info.Quantities.BottomSurface.Net	= aR.BT_NetArea();
 					info.Quantities.TopSurface.Net		= info.Quantities.BottomSurface.Net;
 					info.Quantities.Volume.Net			= aR.BT_NetVolume();

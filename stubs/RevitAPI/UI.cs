@@ -15,6 +15,7 @@ namespace Autodesk.Revit.ApplicationServices
     public class Application
     {
         internal readonly Dictionary<string, Document> Saved = new Dictionary<string, Document>();
+        internal UIDocument ActiveUIDocument;
         public Creation.Application Create { get; } = new Creation.Application();
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
         public event EventHandler<DocumentOpenedEventArgs> DocumentOpened;
@@ -78,8 +79,9 @@ namespace Autodesk.Revit.UI
         internal static UIApplication Current;
         public UIApplication(ApplicationServices.Application application) { Application = application; Current = this; }
         public ApplicationServices.Application Application { get; }
-        public UIDocument ActiveUIDocument { get; private set; }
-        public UIDocument OpenAndActivateDocument(string modelPath) => ActiveUIDocument = new UIDocument(Application.OpenDocumentFile(modelPath));
+        /// <summary>The session's active document: the same for every UIApplication of the session.</summary>
+        public UIDocument ActiveUIDocument => Application.ActiveUIDocument;
+        public UIDocument OpenAndActivateDocument(string modelPath) => Application.ActiveUIDocument = new UIDocument(Application.OpenDocumentFile(modelPath));
     }
 
     public class UIDocument

@@ -65,7 +65,7 @@ namespace torderel.ViewModel
                 nrkUser = value;
                 // Zero means no user value, and Nrk goes back to InSituForce. With no anchor
                 // selected, only the stored value changes.
-                if ((SelectedAnchor != null) && (nrkUser != 0) && (nrkUser < SelectedAnchor.Nrk))
+                if ((SelectedAnchor != null) && (nrkUser != 0) && (nrkUser < SelectedAnchor.InSituForce))
                 {
                     SelectedAnchor.Nrk = nrkUser;
                 }

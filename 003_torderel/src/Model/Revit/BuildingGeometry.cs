@@ -1,6 +1,5 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.IFC;
-using Solveria.Common.Extensions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -266,7 +265,7 @@ namespace torderel.Model.Revit
                 sandwichDef.MontageType = item.SelectedAnchor.Montage;
                 sandwichDef.Rpanel = item.SelectedAnchor.Rpanel;
                 sandwichDef.Rjoint = item.SelectedAnchor.Rjoint;
-                sandwichDef.Nrk = item.SelectedAnchor.InSituForce;
+                sandwichDef.Nrk = item.SelectedAnchor.Nrk;
                 sandwichDef.SystemKlasse = item.SelectedAnchor.SystemKlasse;
                 sandwichDef.EticsDensity = item.SelectedAnchor.EticsDensity;
                 sandwichDef.AnchorSchema = item.SelectedAnchor.Schema;
@@ -732,7 +731,7 @@ namespace torderel.Model.Revit
             Line axis = Line.CreateBound(p1, p2);
             ElementTransformUtils.RotateElement(doc, element.Id, axis, Math.PI * 60 / 180);
         }
-        private void SketchElement(Polygon polygon, Autodesk.Revit.Creation.Application creapp, Autodesk.Revit.Creation.Document credoc, View view, Autodesk.Revit.DB.Color color)
+        private void SketchElement(Polygon polygon, Autodesk.Revit.Creation.Application creapp, Autodesk.Revit.Creation.Document credoc, Autodesk.Revit.DB.View view, Autodesk.Revit.DB.Color color)
         {
             var curveArray = GetCurvesFromPolygon(polygon, creapp);
 

@@ -45,7 +45,7 @@ namespace torderel.Model.Revit
             // happens.
             if (sc != null) return;
             Document sourceDoc = null;
-            View current = targetDoc.ActiveView;
+            Autodesk.Revit.DB.View current = targetDoc.ActiveView;
             try
             {
                 sourceDoc = app.OpenDocumentFile(AnchorSettings.Instance.ScheduleTemplate);

@@ -45,6 +45,7 @@ namespace Solveria.Common
         public void CloseForm()
         {
             Close();
+            Application.DoEvents();
         }
     }
 }

@@ -5,11 +5,14 @@ using Autodesk.Revit.UI;
 namespace Solveria.Addon
 {
     /// <summary>
-    /// Start of the add-in: registers the element synchroniser with Revit
+    /// Start of the add-in: registers the element synchroniser with Revit, hands the element handler and the progress
+    /// window to the connector core
     /// </summary>
     public class App : IExternalApplication
     {
         ElementSynchronizer synchronizer;
+        Element.ElementHandler elementHandler;
+        ProgressWindow progressWindow;
 
         public Result OnStartup(UIControlledApplication application)
         {
@@ -21,6 +24,10 @@ namespace Solveria.Addon
             application.ControlledApplication.DocumentOpened += DocumentOpened;
             application.ControlledApplication.DocumentChanged += DocumentChanged;
             application.ControlledApplication.DocumentClosing += DocumentClosing;
+
+            elementHandler = new Element.ElementHandler();
+            progressWindow = new ProgressWindow();
+            MelroBex.SolveriaCommon.RegisterElementHandler(elementHandler);
             return Result.Succeeded;
         }
 
@@ -36,6 +43,7 @@ namespace Solveria.Addon
         void DocumentOpened(object sender, DocumentOpenedEventArgs e)
         {
             synchronizer.Init(e.Document);
+            elementHandler.App = new UIApplication(e.Document.Application);
         }
 
         void DocumentChanged(object sender, DocumentChangedEventArgs e)

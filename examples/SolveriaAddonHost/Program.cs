@@ -10,6 +10,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 
 namespace SolveriaAddonHost
@@ -61,6 +62,12 @@ namespace SolveriaAddonHost
                 using (var t = new Transaction(doc, (string)action["action"]))
                 {
                     t.Start();
+                    if ((string)action["action"] == "request")
+                    {
+                        Request(++n, (string)action["method"], (string)action["path"]);
+                        t.Commit();
+                        continue;
+                    }
                     Apply(action);
                     t.Commit();
                 }
@@ -179,6 +186,18 @@ namespace SolveriaAddonHost
                 default:
                     throw new ArgumentException("unknown action " + action["action"]);
             }
+        }
+
+        /// <summary>
+        /// The connector core's part: sends a request to the add-in's element handler and prints the answer. A name of
+        /// the model file in braces in the path stands for its element's id ("/doors/{D1}").
+        /// </summary>
+        static void Request(int n, string method, string path)
+        {
+            path = Regex.Replace(path, @"\{(\w+)\}", m => ids[m.Groups[1].Value].ToString());
+            var (status, body) = MelroBex.SolveriaCommon.Request(method, path);
+            Console.WriteLine("{0}. {1} {2} -> {3} {4}", n, method, path, (int)status, status);
+            Console.WriteLine("  " + body);
         }
 
         static void Print(string title)

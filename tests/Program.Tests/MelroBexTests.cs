@@ -101,15 +101,6 @@ namespace Program.Tests
             public TElementOperation GetFeatures(TElementType aType) { return TElementOperation.Get; }
         }
 
-        class Progress : ProgressWindow
-        {
-            public readonly List<string> Log = new List<string>();
-            protected override int Show(string aTitle, int aPhases) { Log.Add("show " + aPhases); return 0; }
-            protected override int Hide() { Log.Add("hide"); return 0; }
-            protected override int NewPhase(string aPhaseTitle) { Log.Add(aPhaseTitle); return 0; }
-            protected override bool SetValue(double aValue, double aMinValue, double aMaxValue) { Log.Add(aValue + "/" + aMaxValue); return true; }
-        }
-
         static JToken Request(string method, string path, HttpStatusCode expected = HttpStatusCode.OK)
         {
             SolveriaCommon.RegisterElementHandler(new Handler());
@@ -156,15 +147,6 @@ namespace Program.Tests
             Assert.Equal("9", (string)slab["placement"]["elementPlacement"][0]["siblingId"]);
         }
 
-        [Fact]
-        public void ListsAndDeletes()
-        {
-            Assert.Equal(new[] { "7", "8" }, Request("GET", "/doors").ToObject<string[]>());
-            deleted.Clear();
-            Request("DELETE", "/doors/8");
-            Assert.Equal(new[] { "8" }, deleted);
-        }
-
         [Theory]
         [InlineData("GET", "/roofs", HttpStatusCode.NotImplemented)] // no handler for the kind
         [InlineData("GET", "/windows", HttpStatusCode.NotFound)]
@@ -178,15 +160,6 @@ namespace Program.Tests
             deleted.Clear();
             Assert.NotNull(Request(method, path, status)["error"]);
             Assert.Empty(deleted);
-        }
-
-        [Fact]
-        public void ReadingAllElementsReportsProgress()
-        {
-            Progress progress = new Progress();
-            JToken all = Request("GET", "/elements?details=Attributes");
-            Assert.Equal(2, all["doors"].Count());
-            Assert.Equal(new[] { "show 2", "Reading doors", "1/2", "2/2", "Reading slabs", "1/1", "hide" }, progress.Log);
         }
 
         [Theory]

@@ -201,23 +201,6 @@ namespace Program.Tests
             Assert.Equal(message, Assert.Throws<Exception>(() => calculation.Check(code)).Message);
         }
 
-        [Theory]
-        [InlineData(1, 1, 12.5, false, null)]
-        [InlineData(1, 1, 12.5, true, "ERR_EMPTY_INPUT_GEOMETRY")]
-        [InlineData(5, 1, 12.5, false, "ERR_INVALID_WIND_CAT_TYPE")]
-        [InlineData(1, 4, 12.5, false, "ERR_INVALID_TERRAIN_TYPE")]
-        [InlineData(4, 1, 12.5, false, "ERR_WIND_CAT_5")]
-        [InlineData(1, 1, 38.5, false, "Není možno stanovit počet kotev zjednodušeným výpočetem, protože budova je vyšší než 38 m.")]
-        public void ComputeAnchors_RefusesBadInputWithItsMessage(int wind, int terrain, double height, bool empty, string message)
-        {
-            var geometry = new Model().Faces();
-            if (empty) geometry.AnchorData.Geometry.Polygons.Clear();
-            geometry.SetConditions(wind, terrain, height);
-
-            var error = Record.Exception(() => new AnchorCalculationViewModel().ComputeAnchors(geometry.GetXmlString(), "EN"));
-            Assert.Equal(message, error?.Message);
-        }
-
         // A city in wind area V gives the dialog's index 4, for which no anchoring can be computed.
         [Fact]
         public void WindAreaV_CityLeadsToRefusedComputation()

@@ -41,13 +41,13 @@ namespace torderel.ViewModel
                 try
                 {
                 
-                    // Order matters: faces, sandwiches and conditions must be loaded before
-                    // GetXmlString builds the library input, and results must be read back before
-                    // objects are placed.
+                    // Order matters: sandwiches, faces and conditions must be loaded before
+                    // GetXmlString builds the library input (a face takes its sandwich id from the
+                    // loaded definitions), and results must be read back before objects are placed.
                     var buildingGeometry = new Model.Revit.BuildingGeometry(Document, Application);
 					
-					buildingGeometry.LoadFaces(Walls);
                     buildingGeometry.LoadSandwichDefinitions( Sandwiches );
+					buildingGeometry.LoadFaces(Walls);
                     // The height is divided by 1000 before it is passed, e.g. 12500 becomes 12.5.
                     buildingGeometry.SetConditions( SelectedWindIndex, SelectedTerrainIndex, ( TerrainHeight / 1000 ), 0, 0, 0, 0);
 						
@@ -97,8 +97,8 @@ namespace torderel.ViewModel
                 {
                     var buildingGeometry = new Model.Revit.BuildingGeometry( Document, Application );
 					
-					buildingGeometry.LoadFaces(Walls);
                     buildingGeometry.LoadSandwichDefinitions( Sandwiches );
+					buildingGeometry.LoadFaces(Walls);
                     buildingGeometry.SetConditions( SelectedWindIndex, SelectedTerrainIndex, ( TerrainHeight / 1000 ), 0, 0, 0, 0);
 						
                     string gdl = buildingGeometry.GetXmlString();

@@ -123,14 +123,15 @@ namespace Solveria.Common
 
         /// <summary>
         /// Box of the hole the insert (family instance or opening) cuts in its host, in the given transform (null: as it is);
-        /// its Min.X is double.MaxValue when the insert cuts no hole
+        /// its Min.X is double.MaxValue when the insert cuts no hole; an element without a host throws
         /// </summary>
         public static BoundingBoxXYZ BT_GetCutHoleBoundary(this Element element, Transform transform)
         {
-            Element host = (element as FamilyInstance)?.Host ?? (element as Opening)?.Host;
+            Element host = (element as FamilyInstance)?.Host ?? (element as Opening)?.Host
+                ?? throw new ArgumentException("Element has no host: " + element.Id);
             BoundingBoxXYZ insertBox = element.get_BoundingBox(null);
             List<XYZ> points = new List<XYZ>();
-            if (host != null && insertBox != null)
+            if (insertBox != null)
             {
                 foreach (Solid solid in host.get_Geometry(new Options()).OfType<Solid>())
                 {

@@ -147,6 +147,22 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ATargetSyncingHeightFromAFreeStandingInstanceGetsTheInstancesHeight()
+        {
+            FamilyInstance post = null, target = null;
+            Change(() =>
+            {
+                post = doc.Create.NewFamilyInstance(M(2, 2, 0), new FamilySymbol(lamp.Family, "Post", 0.4 / Ft, 1.2 / Ft), level, StructuralType.NonStructural);
+                target = Target(post, "\"syncHeight\":true");
+            });
+            Start();
+
+            Change(() => post.Location.Move(M(1, 0, 0)));
+
+            Assert.Equal(1.2, target.get_Parameter(BuiltInParameter.INSTANCE_ELEVATION_PARAM).AsDouble() * Ft, 9);
+        }
+
+        [Fact]
         public void NestedUpdatesStopAtTheThirdLevelAndRestartWithTheNextChange()
         {
             var chain = new FamilyInstance[4];

@@ -37,8 +37,6 @@ namespace MelroBex.Handlers.Element
 
     public struct TOpeningQuantities
     {
-        public double Surface;
-        public double Volume;
     }
 
     public struct THorizontalStructureQuantities
@@ -56,86 +54,43 @@ namespace MelroBex.Handlers.Element
 
     public struct TRoofAttributes
     {
-        public TStringId ContourPenId;
-        public TStringId ContourLineId;
-        public TStructureInfo Structure;
     }
 
     public struct TBeamAttributes
     {
-        public TStringId PenId;
-        public TStructureInfo Structure;
-        public TExtrusionType ExtrusionType;
-        public TDimensions Dimensions;
     }
 
     public struct TBeamPlacement
     {
-        public double BegX;
-        public double BegY;
-        public double EndX;
-        public double EndY;
-        public double Offset;
-
         readonly IntPtr intPtrElementPlacement;
         public TElementPlacement ElementPlacement { get { return new TElementPlacement(intPtrElementPlacement); } }
     }
 
     public struct TBeamQuantities
     {
-        public TGrossNet Volume;
-        public double Length;
-        public double Surface;
     }
 
     public struct TColumnSegmentAttributes
     {
-        public TStructureInfo Structure;
-        public TExtrusionType ExtrusionType;
-        public TDimensions Dimensions;
     }
 
     public struct TColumnSegmentQuantity
     {
-        public TGrossNet Volume;
-        public double Surface;
-        public double Height;
     }
 
     public struct TLampAttributes
     {
-        public TStringId MaterialId;
-        public TStringId Pen;
-        public TLongStringId ObjectId;
-        public TLongStringId ObjectTypeId;
-
-        readonly IntPtr intPtrParameters;
-        public TObjectParameters ObjectParameters { get { return new TObjectParameters(intPtrParameters); } }
     }
 
     public struct TObjectQuantities
     {
-        public double Surface;
-        public double Volume;
     }
 
     public struct TSkylightAttributes
     {
-        public TStringId PenId;
-        public TStringId MaterialId;
-        public double Width;
-        public double Height;
-        public TLongStringId ObjectId;
-        public TLongStringId ObjectTypeId;
-        public TStringId ParentId;
-
-        readonly IntPtr intPtrParameters;
-        public TObjectParameters ObjectParameters { get { return new TObjectParameters(intPtrParameters); } }
     }
 
     public struct TSkylightQuantities
     {
-        public double Surface;
-        public double Volume;
     }
 }

@@ -1,4 +1,3 @@
-using MelroBex.Handlers.Element.Definitions;
 using Newtonsoft.Json;
 using System;
 using System.Globalization;
@@ -44,14 +43,11 @@ namespace MelroBex.Handlers
             return id;
         }
 
-        public static implicit operator TLongStringId(int value) { return value.ToString(CultureInfo.InvariantCulture); }
-
         public override string ToString() { return StringIdHelper.ToString(data); }
     }
 
     public struct TBool3
     {
-        TBool3Values value;
     }
 
     // Fixed-size, zero-terminated UTF-8 text as the core stores it.

@@ -166,8 +166,6 @@ namespace MelroBex
                 return objectType == typeof(TObjectParameters) || objectType == typeof(TElementPlacement) || objectType == typeof(TCompositeQuantities);
             }
 
-            public override bool CanRead { get { return false; } }
-
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
             {
                 IntPtr handle = (IntPtr)HandleFields(value.GetType()).First().GetValue(value);

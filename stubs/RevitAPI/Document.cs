@@ -13,7 +13,7 @@ namespace Autodesk.Revit.DB
     /// Elements by id. Changes made inside a transaction are recorded; Commit runs the registered updaters on them
     /// (again on what the updaters change, at most 10 rounds), then raises the application's DocumentChanged.
     /// </summary>
-    public class Document : IDisposable
+    public class Document
     {
         readonly List<Element> elements = new List<Element>();
         readonly Dictionary<ElementId, Element> byId = new Dictionary<ElementId, Element>();
@@ -44,7 +44,6 @@ namespace Autodesk.Revit.DB
         public Family OwnerFamily { get; }
         public Settings Settings { get; } = new Settings();
         public View ActiveView { get; set; }
-        public bool IsModifiable => open != null;
         public Element GetElement(ElementId id) => id != null && byId.TryGetValue(id, out var e) ? e : null;
         public Element GetElement(Reference reference) => GetElement(reference?.ElementId);
         public ICollection<ElementId> Delete(ElementId elementId) => Delete(new List<ElementId> { elementId });
@@ -81,8 +80,6 @@ namespace Autodesk.Revit.DB
             new FamilySymbol(family, Title, 0, 0);
             return family;
         }
-
-        public void Dispose() { }
 
         internal IEnumerable<Element> Elements => elements;
 
@@ -143,15 +140,12 @@ namespace Autodesk.Revit.DB
         public TransactionStatus Start(string transactionName) { document.Begin(this); name = transactionName; return status = TransactionStatus.Started; }
         public TransactionStatus Commit() { status = TransactionStatus.Committed; document.End(true, name); return status; }
         public TransactionStatus RollBack() { status = TransactionStatus.RolledBack; document.End(false, name); return status; }
-        public TransactionStatus GetStatus() => status;
-        public string GetName() => name;
         public void Dispose() { if (status == TransactionStatus.Started) RollBack(); }
     }
 
     public abstract class ElementFilter
     {
         public abstract bool PassesFilter(Element element);
-        public bool PassesFilter(Document document, ElementId id) => document.GetElement(id) is Element e && PassesFilter(e);
     }
 
     public class ElementClassFilter : ElementFilter
@@ -173,7 +167,6 @@ namespace Autodesk.Revit.DB
     {
         IEnumerable<Element> items;
         public FilteredElementCollector(Document document) { items = document.Elements.ToList(); }
-        public FilteredElementCollector(Document document, ElementId viewId) : this(document) { }
         public FilteredElementCollector OfClass(Type type) => WherePasses(new ElementClassFilter(type));
         public FilteredElementCollector WherePasses(ElementFilter filter) { items = items.Where(filter.PassesFilter).ToList(); return this; }
         public FilteredElementCollector WhereElementIsNotElementType() { items = items.Where(e => !(e is ElementType)).ToList(); return this; }
@@ -185,11 +178,9 @@ namespace Autodesk.Revit.DB
 
     public class AddInId
     {
-        readonly Guid guid;
-        public AddInId(Guid val) { guid = val; }
+        public AddInId(Guid val) { }
         /// <summary>The session that loaded the add-in (set by UIControlledApplication): its updaters run on that session's documents.</summary>
         internal ApplicationServices.Application Application;
-        public Guid GetGUID() => guid;
     }
 
     public class UpdaterId
@@ -198,7 +189,6 @@ namespace Autodesk.Revit.DB
         readonly Guid guid;
         public UpdaterId(AddInId addInId, Guid updaterGuid) { this.addInId = addInId; guid = updaterGuid; }
         public AddInId GetAddInId() => addInId;
-        public Guid GetGUID() => guid;
         public override bool Equals(object obj) => obj is UpdaterId o && o.guid == guid;
         public override int GetHashCode() => guid.GetHashCode();
     }
@@ -217,10 +207,9 @@ namespace Autodesk.Revit.DB
     public class UpdaterData
     {
         readonly Document document;
-        readonly ICollection<ElementId> added, modified;
-        internal UpdaterData(Document document, ICollection<ElementId> added, ICollection<ElementId> modified) { this.document = document; this.added = added; this.modified = modified; }
+        readonly ICollection<ElementId> modified;
+        internal UpdaterData(Document document, ICollection<ElementId> modified) { this.document = document; this.modified = modified; }
         public Document GetDocument() => document;
-        public ICollection<ElementId> GetAddedElementIds() => added.ToList();
         public ICollection<ElementId> GetModifiedElementIds() => modified.ToList();
     }
 
@@ -251,7 +240,7 @@ namespace Autodesk.Revit.DB
                 bool Passes(Element e, string kind) => e != null && triggers.Any(t => t.Change.Kind == kind && t.Filter.PassesFilter(e));
                 var a = added.Where(id => Passes(doc.GetElement(id), "Addition")).ToList();
                 var m = modified.Where(id => !added.Contains(id) && Passes(doc.GetElement(id), "Geometry")).Concat(deleted.Where(e => Passes(e, "Geometry")).Select(e => e.Id)).ToList();
-                if (a.Count + m.Count > 0) updater.Execute(new UpdaterData(doc, a, m));
+                if (a.Count + m.Count > 0) updater.Execute(new UpdaterData(doc, m));
             }
         }
     }

@@ -70,13 +70,11 @@ namespace Autodesk.Revit.DB
         public Definition Definition { get; }
         public StorageType StorageType { get; }
         public bool IsReadOnly => get != null && set == null;
-        public bool HasValue => Value != null;
         object Value => get != null ? get() : value;
         public double AsDouble() => Value is double d ? d : 0;
         public int AsInteger() => Value is int i ? i : 0;
         public string AsString() => Value as string;
         public ElementId AsElementId() => Value as ElementId ?? ElementId.InvalidElementId;
-        public string AsValueString() => Convert.ToString(Value, CultureInfo.InvariantCulture);
         public bool Set(double value) => Put(StorageType.Double, value);
         public bool Set(int value) => Put(StorageType.Integer, value);
         public bool Set(string value) => Put(StorageType.String, value);
@@ -123,7 +121,7 @@ namespace Autodesk.Revit.DB
         public virtual ICollection<ElementId> GetGeneratingElementIds(GeometryObject geometryObject) => new List<ElementId> { Id };
         public GeometryElement get_Geometry(Options options) => new GeometryElement(Solids());
         public BoundingBoxXYZ get_BoundingBox(View view) { var solids = Solids().ToList(); return solids.Count == 0 ? null : BoundingBoxXYZ.Of(solids.SelectMany(s => s.Vertices)); }
-        public GeometryObject GetGeometryObjectFromReference(Reference reference) => reference.FaceIndex < 0 ? null : Solids().First().Faces[reference.FaceIndex];
+        public GeometryObject GetGeometryObjectFromReference(Reference reference) => Solids().First().Faces[reference.FaceIndex];
         public static ChangeType GetChangeTypeGeometry() => new ChangeType("Geometry");
         public static ChangeType GetChangeTypeElementAddition() => new ChangeType("Addition");
         public void Dispose() { }
@@ -212,9 +210,7 @@ namespace Autodesk.Revit.DB
     public class Categories
     {
         readonly Dictionary<BuiltInCategory, Category> items = new Dictionary<BuiltInCategory, Category>();
-        int nextSubId = -3000000;
         public Category get_Item(BuiltInCategory category) => items.TryGetValue(category, out var c) ? c : items[category] = new Category(new ElementId(category), category.ToString().Replace("OST_", ""));
-        public Category NewSubcategory(Category parentCategory, string name) => parentCategory.SubCategories.items[name] = new Category(new ElementId(nextSubId--), name);
     }
 
     public class Settings
@@ -272,7 +268,6 @@ namespace Autodesk.Revit.DB
         CompoundStructure structure;
         protected HostObjAttributes(Document document, string name, CompoundStructure structure) : base(document, name) { this.structure = structure; }
         public CompoundStructure GetCompoundStructure() => structure;
-        public void SetCompoundStructure(CompoundStructure structure) { this.structure = structure; Changed(); }
         internal double Thickness => structure?.GetWidth() ?? 0;
     }
 
@@ -331,7 +326,7 @@ namespace Autodesk.Revit.DB
         internal Solid Slab(IList<CurveLoop> loops, double bottom, double thickness)
         {
             var flat = loops.Select(l => l.Points.Select(p => new XYZ(p.X, p.Y, bottom)).ToList()).ToList();
-            var solid = Solid.Prism(flat[0], thickness, this);
+            var solid = Solid.Prism(flat[0], thickness);
             foreach (var hole in flat.Skip(1))
             {
                 ((PlanarFace)solid.Faces[0]).AddHole(hole);
@@ -355,13 +350,6 @@ namespace Autodesk.Revit.DB
             Add(BuiltInParameter.WALL_BASE_CONSTRAINT, StorageType.ElementId, null, null, () => LevelId, v => LevelId = (ElementId)v);
             Add(BuiltInParameter.CURVE_ELEM_LENGTH, () => Line.Length);
             AddHostParameters();
-        }
-
-        /// <summary>A wall of the document's first wall type (a 200 mm "Generic" one if it has none), 10 ft high.</summary>
-        public static Wall Create(Document document, Curve curve, ElementId levelId, bool structural)
-        {
-            var type = document.Elements.OfType<WallType>().FirstOrDefault() ?? new WallType(document, "Generic - 200mm", 0.2 / 0.3048);
-            return new Wall(document, curve, type.Id, levelId, 10, 0);
         }
 
         public static Wall Create(Document document, Curve curve, ElementId wallTypeId, ElementId levelId, double height, double offset, bool flip, bool structural) => new Wall(document, curve, wallTypeId, levelId, height, offset) { flipped = flip };
@@ -399,7 +387,7 @@ namespace Autodesk.Revit.DB
         internal override IEnumerable<Solid> Solids()
         {
             double w = Width / 2, l = Line.Length;
-            var solid = Solid.Prism(new[] { At(0, -w, Bottom), At(l, -w, Bottom), At(l, w, Bottom), At(0, w, Bottom) }, Height, this);
+            var solid = Solid.Prism(new[] { At(0, -w, Bottom), At(l, -w, Bottom), At(l, w, Bottom), At(0, w, Bottom) }, Height);
             foreach (var insert in Inserts)
             {
                 var s = Span(insert);
@@ -513,19 +501,18 @@ namespace Autodesk.Revit.DB
         }
 
         public Family Family { get; }
-        public string FamilyName => Family.Name;
         public bool IsActive { get; private set; } = true;
         public void Activate() => IsActive = true;
         internal double Width => width;
         internal double Height => height;
-        internal static IEnumerable<Solid> Box(Element owner, XYZ p, XYZ hand, XYZ facing, double w, double d, double h)
+        internal static IEnumerable<Solid> Box(XYZ p, XYZ hand, XYZ facing, double w, double d, double h)
         {
             if (w <= 0 || d <= 0 || h <= 0) yield break;
             XYZ x = hand * (w / 2), y = facing * (d / 2);
-            yield return Solid.Prism(new[] { p - x - y, p + x - y, p + x + y, p - x + y }, h, owner);
+            yield return Solid.Prism(new[] { p - x - y, p + x - y, p + x + y, p - x + y }, h);
         }
 
-        internal override IEnumerable<Solid> Solids() => Box(this, XYZ.Zero, XYZ.BasisX, XYZ.BasisY, width, width, height);
+        internal override IEnumerable<Solid> Solids() => Box(XYZ.Zero, XYZ.BasisX, XYZ.BasisY, width, width, height);
     }
 
     public class Instance : Element
@@ -577,7 +564,7 @@ namespace Autodesk.Revit.DB
         internal double Width => symbol.Width;
         internal double Height => symbol.Height;
         /// <summary>A box at the location point; in a wall as deep as the wall.</summary>
-        internal override IEnumerable<Solid> Solids() => FamilySymbol.Box(this, Point, HandOrientation, FacingOrientation, Width, Host is Wall w ? w.Width : Width, Height);
+        internal override IEnumerable<Solid> Solids() => FamilySymbol.Box(Point, HandOrientation, FacingOrientation, Width, Host is Wall w ? w.Width : Width, Height);
     }
 
     /// <summary>A rectangular opening through its host wall between two corners.</summary>
@@ -595,7 +582,7 @@ namespace Autodesk.Revit.DB
             var wall = (Wall)Host;
             double[] s = wall.Span(this);
             double w = wall.Width / 2;
-            yield return Solid.Prism(new[] { wall.At(s[0], -w, s[2]), wall.At(s[1], -w, s[2]), wall.At(s[1], w, s[2]), wall.At(s[0], w, s[2]) }, s[3] - s[2], this);
+            yield return Solid.Prism(new[] { wall.At(s[0], -w, s[2]), wall.At(s[1], -w, s[2]), wall.At(s[1], w, s[2]), wall.At(s[0], w, s[2]) }, s[3] - s[2]);
         }
     }
 
@@ -633,15 +620,12 @@ namespace Autodesk.Revit.DB
     public class ViewSchedule : View
     {
         ViewSchedule(Document document) : base(document, "Schedule") { }
-        public static ViewSchedule CreateSchedule(Document document, ElementId categoryId) => new ViewSchedule(document);
     }
 
     public class SketchPlane : Element
     {
-        readonly Plane plane;
-        SketchPlane(Document document, Plane plane) : base(document) { this.plane = plane; }
-        public static SketchPlane Create(Document document, Plane plane) => new SketchPlane(document, plane);
-        public Plane GetPlane() => plane;
+        SketchPlane(Document document) : base(document) { }
+        public static SketchPlane Create(Document document, Plane plane) => new SketchPlane(document);
     }
 
     public class CurveElement : Element

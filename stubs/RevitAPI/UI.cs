@@ -154,7 +154,6 @@ namespace Autodesk.Revit.UI
         public string Name { get; internal set; }
         public string ItemText { get; set; }
         public string ToolTip { get; set; }
-        public bool Enabled { get; set; } = true;
     }
 
     public class PushButton : RibbonItem
@@ -174,7 +173,7 @@ namespace Autodesk.Revit.UI
     public enum ExternalEventRequest { Accepted, Pending, Denied, TimedOut }
 
     /// <summary>A raised event runs its handler with the UIApplication once the host's current event has returned (at once when none runs).</summary>
-    public class ExternalEvent : IDisposable
+    public class ExternalEvent
     {
         [ThreadStatic] internal static int Depth;
         [ThreadStatic] static Queue<ExternalEvent> pending;
@@ -199,8 +198,6 @@ namespace Autodesk.Revit.UI
             try { while (Pending.Count > 0) Pending.Dequeue().handler.Execute(UIApplication.Current); }
             finally { Depth--; }
         }
-
-        public void Dispose() { }
     }
 }
 
@@ -214,20 +211,14 @@ namespace Autodesk.Revit.UI.Selection
         bool AllowReference(Reference reference, XYZ position);
     }
 
-    /// <summary>What the host set as picked (SetElementIds) stands for the user's clicks.</summary>
+    /// <summary>No user clicks here: a pick ends as a cancelled selection.</summary>
     public class Selection
     {
-        readonly Document document;
-        List<ElementId> ids = new List<ElementId>();
-        internal Selection(Document document) { this.document = document; }
-        public void SetElementIds(ICollection<ElementId> elementIds) => ids = elementIds.ToList();
-        public IList<Reference> PickObjects(ObjectType objectType, string statusPrompt) => PickObjects(objectType, null, statusPrompt);
+        internal Selection(Document document) { }
 
         public IList<Reference> PickObjects(ObjectType objectType, ISelectionFilter selectionFilter, string statusPrompt)
         {
-            var picked = ids.Select(document.GetElement).Where(e => e != null && (selectionFilter == null || selectionFilter.AllowElement(e))).Select(e => new Reference(e)).ToList();
-            if (picked.Count == 0) throw new Exceptions.OperationCanceledException("The user cancelled the selection.");
-            return picked;
+            throw new Exceptions.OperationCanceledException("The user cancelled the selection.");
         }
     }
 }

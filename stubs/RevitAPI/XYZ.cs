@@ -27,7 +27,6 @@ namespace Autodesk.Revit.DB
         public static XYZ operator /(XYZ a, double d) => new XYZ(a.X / d, a.Y / d, a.Z / d);
         public XYZ Negate() => new XYZ(-X, -Y, -Z);
         public double GetLength() => Math.Sqrt(DotProduct(this));
-        public bool IsZeroLength() => GetLength() < 1e-9;
         public XYZ Normalize() { double l = GetLength(); return l == 0 ? new XYZ() : this / l; }
         public double DotProduct(XYZ o) => X * o.X + Y * o.Y + Z * o.Z;
         public XYZ CrossProduct(XYZ o) => new XYZ(Y * o.Z - Z * o.Y, Z * o.X - X * o.Z, X * o.Y - Y * o.X);
@@ -81,8 +80,6 @@ namespace Autodesk.Revit.DB
     {
         public XYZ Min { get; set; } = XYZ.Zero;
         public XYZ Max { get; set; } = XYZ.Zero;
-        public Transform Transform { get; set; } = Transform.Identity;
-        public bool Enabled { get; set; } = true;
 
         internal static BoundingBoxXYZ Of(IEnumerable<XYZ> points)
         {
@@ -103,7 +100,6 @@ namespace Autodesk.Revit.DB
         public abstract double Length { get; }
         public abstract bool IsBound { get; }
         public abstract Curve CreateTransformed(Transform transform);
-        public Reference Reference => null;
     }
 
     public class Line : Curve
@@ -176,10 +172,9 @@ namespace Autodesk.Revit.DB
         public bool IncludeNonVisibleObjects { get; set; }
     }
 
-    /// <summary>A reference to an element, or to the face with the given index of its solid.</summary>
+    /// <summary>A reference to the face with the given index of an element's solid.</summary>
     public class Reference
     {
-        public Reference(Element element) : this(element, -1) { }
         internal Reference(Element element, int faceIndex) { ElementId = element.Id; FaceIndex = faceIndex; }
         public ElementId ElementId { get; }
         internal int FaceIndex { get; }
@@ -221,7 +216,7 @@ namespace Autodesk.Revit.DB
         internal Solid Transformed(Transform t) => new Solid(faces.Select(f => (Face)((PlanarFace)f).Transformed(t)).ToList());
 
         /// <summary>Prism over a horizontal polygon, raised by height: faces bottom, top, then one side per edge (edge i from point i).</summary>
-        internal static Solid Prism(IList<XYZ> polygon, double height, Element owner)
+        internal static Solid Prism(IList<XYZ> polygon, double height)
         {
             var p = CurveLoop.Newell(polygon).Z < 0 ? polygon.Reverse().ToList() : polygon.ToList();
             var up = new XYZ(0, 0, height);
@@ -231,7 +226,7 @@ namespace Autodesk.Revit.DB
                 XYZ a = p[i], b = p[(i + 1) % p.Count];
                 faces.Add(new PlanarFace((b - a).CrossProduct(XYZ.BasisZ).Normalize(), new List<XYZ> { a, b, b + up, a + up }));
             }
-            for (int i = 0; i < faces.Count; i++) { faces[i].Owner = owner; faces[i].Index = i; }
+            for (int i = 0; i < faces.Count; i++) faces[i].Index = i;
             return new Solid(faces);
         }
     }
@@ -239,9 +234,7 @@ namespace Autodesk.Revit.DB
     public abstract class Face : GeometryObject
     {
         internal readonly List<CurveLoop> Loops = new List<CurveLoop>();
-        internal Element Owner;
         internal int Index;
-        public Reference Reference => Owner == null ? null : new Reference(Owner, Index);
         public abstract XYZ ComputeNormal(UV point);
         /// <summary>The outer loop counterclockwise about the normal, the holes clockwise.</summary>
         public IList<CurveLoop> GetEdgesAsCurveLoops() => Loops.ToList();
@@ -264,7 +257,7 @@ namespace Autodesk.Revit.DB
 
         internal PlanarFace Transformed(Transform t)
         {
-            var face = new PlanarFace(t.OfVector(FaceNormal), Loops[0].Points.Select(t.OfPoint).ToList()) { Owner = Owner, Index = Index };
+            var face = new PlanarFace(t.OfVector(FaceNormal), Loops[0].Points.Select(t.OfPoint).ToList()) { Index = Index };
             foreach (var hole in Loops.Skip(1)) face.AddHole(hole.Points.Select(t.OfPoint).ToList());
             return face;
         }
@@ -283,7 +276,6 @@ namespace Autodesk.Revit.DB
 
     public static class UnitTypeId
     {
-        public static ForgeTypeId Feet { get; } = new ForgeTypeId("feet", 1);
         public static ForgeTypeId Meters { get; } = new ForgeTypeId("meters", 1 / 0.3048);
         public static ForgeTypeId SquareMeters { get; } = new ForgeTypeId("squareMeters", 1 / (0.3048 * 0.3048));
         public static ForgeTypeId CubicMeters { get; } = new ForgeTypeId("cubicMeters", 1 / (0.3048 * 0.3048 * 0.3048));
@@ -319,7 +311,7 @@ namespace Autodesk.Revit.DB
     public class CurveArrArray : ApiArray<CurveArray> { }
     public class ElementArray : ApiArray<Element> { }
     public class ModelCurveArray : ApiArray<ModelCurve> { }
-    public class ElementSet : ApiArray<Element> { public void Insert(Element element) => Append(element); }
+    public class ElementSet : ApiArray<Element> { }
 
     public enum ShellLayerType { Exterior, Interior }
 

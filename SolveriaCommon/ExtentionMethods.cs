@@ -123,15 +123,21 @@ namespace Solveria.Common
 
         /// <summary>
         /// Box of the hole the insert (family instance or opening) cuts in its host, in the given transform (null: as it is);
-        /// its Min.X is double.MaxValue when the insert cuts no hole; an element without a host throws
+        /// its Min.X is double.MaxValue when the insert cuts no hole; an element without a host gives its own box
         /// </summary>
         public static BoundingBoxXYZ BT_GetCutHoleBoundary(this Element element, Transform transform)
         {
-            Element host = (element as FamilyInstance)?.Host ?? (element as Opening)?.Host
-                ?? throw new ArgumentException("Element has no host: " + element.Id);
+            Element host = (element as FamilyInstance)?.Host ?? (element as Opening)?.Host;
             BoundingBoxXYZ insertBox = element.get_BoundingBox(null);
             List<XYZ> points = new List<XYZ>();
-            if (insertBox != null)
+            if (host == null && insertBox != null)
+            {
+                points.AddRange(from x in new[] { insertBox.Min.X, insertBox.Max.X }
+                                from y in new[] { insertBox.Min.Y, insertBox.Max.Y }
+                                from z in new[] { insertBox.Min.Z, insertBox.Max.Z }
+                                select new XYZ(x, y, z));
+            }
+            else if (insertBox != null)
             {
                 foreach (Solid solid in host.get_Geometry(new Options()).OfType<Solid>())
                 {

@@ -96,6 +96,17 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AFreeStandingDoorHasItsOwnWidthAndHeight()
+        {
+            var free = doc.Create.NewFamilyInstance(M(3, 3, 0), door.Symbol, level, StructuralType.NonStructural);
+            Start();
+
+            JToken attributes = Get("/doors/" + free.Id + "?details=Attributes")["attributes"];
+
+            AssertNear(new[] { 0.9, 2.1 }, attributes["width"], attributes["height"]);
+        }
+
+        [Fact]
         public void ReadingAllElementsShowsItsProgressInTheFormAndClosesIt()
         {
             doc.Create.NewFamilyInstance(M(4, 0, 0), door.Symbol, wall, level, StructuralType.NonStructural);

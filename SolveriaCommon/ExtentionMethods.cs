@@ -184,7 +184,8 @@ namespace Solveria.Common
 
         static Face ExteriorFace(HostObject hostObject)
         {
-            return (Face)hostObject.GetGeometryObjectFromReference(HostObjectUtils.GetSideFaces(hostObject, ShellLayerType.Exterior)[0]);
+            IList<Reference> references = hostObject is Wall ? HostObjectUtils.GetSideFaces(hostObject, ShellLayerType.Exterior) : HostObjectUtils.GetTopFaces(hostObject);
+            return (Face)hostObject.GetGeometryObjectFromReference(references[0]);
         }
 
         static double Thickness(HostObject hostObject)

@@ -320,6 +320,7 @@ namespace Autodesk.Revit.Creation
         /// <summary>In a wall the instance's point goes onto the wall's location line, its height kept.</summary>
         public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, Level level, StructuralType structuralType) => new FamilyInstance(doc, location, symbol, host, level, structuralType);
         public Opening NewOpening(Wall wall, XYZ pntStart, XYZ pntEnd) => new Opening(doc, wall, pntStart, pntEnd);
+        public Opening NewOpening(Element hostElement, CurveArray profile, bool perpendicularFace) => new Opening(doc, hostElement, profile);
 
         public FootPrintRoof NewFootPrintRoof(CurveArray footPrint, Level level, RoofType roofType, out ModelCurveArray footPrintToModelCurvesMapping)
         {

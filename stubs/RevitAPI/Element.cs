@@ -21,7 +21,7 @@ namespace Autodesk.Revit.DB
 
     public enum BuiltInCategory
     {
-        INVALID = -1, OST_Walls = -2000100, OST_Doors, OST_Windows, OST_Floors, OST_Roofs, OST_GenericModel, OST_SWallRectOpening,
+        INVALID = -1, OST_Walls = -2000100, OST_Doors, OST_Windows, OST_Floors, OST_Roofs, OST_GenericModel, OST_SWallRectOpening, OST_FloorOpening,
         OST_Levels, OST_Views, OST_Schedules, OST_Materials, OST_Lines, OST_IOSModelGroups, 
     }
 
@@ -446,7 +446,7 @@ namespace Autodesk.Revit.DB
         public static Floor Create(Document document, IList<CurveLoop> profile, ElementId floorTypeId, ElementId levelId) => new Floor(document, profile, floorTypeId, levelId);
         public FloorType FloorType { get => Document.GetElement(typeId) as FloorType; set { typeId = value.Id; Changed(); } }
         /// <summary>The top lies at the level plus the height offset, the type's thickness below it.</summary>
-        internal override IEnumerable<Solid> Solids() { yield return Slab(profile, LevelElevation + get_Parameter(BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM).AsDouble() - Thickness, Thickness); }
+        internal override IEnumerable<Solid> Solids() { yield return Slab(profile.Concat(Document.Elements.OfType<Opening>().Where(o => o.Host == this).Select(o => o.Profile)).ToList(), LevelElevation + get_Parameter(BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM).AsDouble() - Thickness, Thickness); }
     }
 
     public class RoofBase : HostObject
@@ -567,18 +567,32 @@ namespace Autodesk.Revit.DB
         internal override IEnumerable<Solid> Solids() => FamilySymbol.Box(Point, HandOrientation, FacingOrientation, Width, Host is Wall w ? w.Width : Width, Height);
     }
 
-    /// <summary>A rectangular opening through its host wall between two corners.</summary>
+    /// <summary>A rectangular opening through its host wall between two corners, or one of a profile through its host floor.</summary>
     public class Opening : Element
     {
         List<XYZ> rect;
         internal Opening(Document document, Wall wall, XYZ start, XYZ end) : base(document) { Host = wall; rect = new List<XYZ> { start, end }; LevelId = wall.LevelId; Name = "Opening"; Categorize(BuiltInCategory.OST_SWallRectOpening); }
+        internal Opening(Document document, Element host, CurveArray profile) : base(document)
+        {
+            Host = host; Profile = CurveLoop.Create(profile.ToList()); LevelId = host.LevelId; Name = "Opening"; Categorize(BuiltInCategory.OST_FloorOpening);
+            var box = BoundingBoxXYZ.Of(Profile.Points);
+            rect = new List<XYZ> { box.Min, box.Max };
+        }
         public Element Host { get; }
+        /// <summary>The profile of an opening in a floor (null in a wall).</summary>
+        internal CurveLoop Profile { get; }
         public IList<XYZ> BoundaryRect => rect.ToList();
-        public bool IsRectBoundary => true;
+        public bool IsRectBoundary => Profile == null;
         internal void Move(Func<XYZ, XYZ> map) { rect = rect.Select(map).ToList(); Changed(); }
 
         internal override IEnumerable<Solid> Solids()
         {
+            if (Profile != null)
+            {
+                var box = Host.get_BoundingBox(null);
+                yield return Solid.Prism(Profile.Points.Select(p => new XYZ(p.X, p.Y, box.Min.Z)).ToList(), box.Max.Z - box.Min.Z);
+                yield break;
+            }
             var wall = (Wall)Host;
             double[] s = wall.Span(this);
             double w = wall.Width / 2;

@@ -317,8 +317,12 @@ namespace Autodesk.Revit.DB
 
     public static class HostObjectUtils
     {
-        /// <summary>References to the exterior or interior side face of a wall (of a floor or roof: the top or bottom face).</summary>
-        public static IList<Reference> GetSideFaces(HostObject hostObject, ShellLayerType side) => new List<Reference> { new Reference(hostObject, hostObject.SideFaceIndex(side)) };
+        /// <summary>References to the exterior or interior side face of a wall; other hosts have none.</summary>
+        public static IList<Reference> GetSideFaces(HostObject hostObject, ShellLayerType side) => hostObject is Wall ? new List<Reference> { new Reference(hostObject, hostObject.SideFaceIndex(side)) } : throw new ArgumentException("The host object is not a wall.");
+        /// <summary>References to the top face of a floor or roof.</summary>
+        public static IList<Reference> GetTopFaces(HostObject hostObject) => new List<Reference> { new Reference(hostObject, hostObject.SideFaceIndex(ShellLayerType.Exterior)) };
+        /// <summary>References to the bottom face of a floor or roof.</summary>
+        public static IList<Reference> GetBottomFaces(HostObject hostObject) => new List<Reference> { new Reference(hostObject, hostObject.SideFaceIndex(ShellLayerType.Interior)) };
     }
 }
 

@@ -150,6 +150,36 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void LayersOfOneMaterialAreCountedOnce()
+        {
+            var concrete = Material.Create(doc, "Concrete");
+            var layers = CompoundStructure.CreateSimpleCompoundStructure(new[] { 0.1, 0.1 }.Select(w => new CompoundStructureLayer(w / Ft, MaterialFunctionAssignment.Structure, concrete)).ToList());
+            var floor = Floor.Create(doc, new List<CurveLoop> { Loop(0, 0, 6, 4) }, new FloorType(doc, "Slab", layers).Id, level.Id);
+            var footprint = new CurveArray();
+            Loop(0, 0, 6, 4).ToList().ForEach(footprint.Append);
+            var roof = doc.Create.NewFootPrintRoof(footprint, level, new RoofType(doc, "Roof", layers), out ModelCurveArray mapping);
+            Start();
+
+            AssertNear(new[] { 4.8 }, Get("/slabs/" + floor.Id + "?details=Quantities")["quantities"]["compositeQuantities"].Select(q => q["volume"]).ToArray());
+            AssertNear(new[] { 4.8 }, Get("/roofs/" + roof.Id + "?details=Quantities")["quantities"]["compositeQuantities"].Select(q => q["volume"]).ToArray());
+        }
+
+        [Fact]
+        public void AnOpeningInAFloorIsReadFromItself()
+        {
+            var floor = Floor.Create(doc, new List<CurveLoop> { Loop(0, 0, 6, 4) }, new FloorType(doc, "Slab", Layers(0.2)).Id, level.Id);
+            var profile = new CurveArray();
+            Loop(1, 1, 2, 2).ToList().ForEach(profile.Append);
+            var opening = doc.Create.NewOpening(floor, profile, true);
+            opening.AddParameter(UserDataStorage.ParameterName, StorageType.String).Set("{\"guid\":\"opening-1\"}");
+            Start();
+
+            JToken info = Get("/openings/" + opening.Id + "?details=Attributes,UserData");
+
+            Assert.Equal(new[] { floor.Id.ToString(), "opening-1" }, new[] { (string)info["attributes"]["parentId"], (string)info["userData"]["guid"] });
+        }
+
+        [Fact]
         public void ParametersAreReadByTheirStorageType()
         {
             door.AddParameter("Mark", StorageType.String).Set("D7");

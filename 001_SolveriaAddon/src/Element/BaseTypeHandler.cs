@@ -123,7 +123,7 @@ namespace Solveria.Addon.Element
       }
       else
       {
-        var references = HostObjectUtils.GetSideFaces(hostObject, ShellLayerType.Interior);
+        var references = HostObjectUtils.GetBottomFaces(hostObject);
         Face face = hostObject.GetGeometryObjectFromReference(references[0]) as Face;
         if (face != null)
         {

@@ -37,10 +37,11 @@ namespace Solveria.Addon.Element {
 					info.Quantities.EdgeSurface.Net		= info.Quantities.Perimeter * aF.BT_Thickness();
 					info.Quantities.EdgeSurface.Gross	= info.Quantities.EdgeSurface.Net;
 					using (CompoundStructure aCS = aF.FloorType.GetCompoundStructure()) {
+						HashSet<ElementId> aMaterialIds	= new HashSet<ElementId>();
 						if( aCS != null)
 							foreach( CompoundStructureLayer aLayer in aCS.GetLayers()) {
 								ElementId aMaterialId	= aLayer.MaterialId;
-								if( aMaterialId != ElementId.InvalidElementId) {
+								if( aMaterialId != ElementId.InvalidElementId && aMaterialIds.Add( aMaterialId)) {
 									info.Quantities.CompositeQuantities.AddLayer( new TLayerQuantity() { 
 										BuildingMaterialId	= aMaterialId.ToString(),
 										Volume				= Solveria.Common.Utils.CovertToM3( aF.GetMaterialVolume( aMaterialId)),

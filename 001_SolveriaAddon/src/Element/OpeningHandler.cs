@@ -34,7 +34,7 @@ namespace Solveria.Addon.Element {
 			using (Opening aO = this.baseHandler.App.ActiveUIDocument.Document.GetElement( ExtentionMethods.ElementId( info.Header.Id)) as Opening) {
 				if( aO == null)
 					throw new ArgumentException( "Opening not found: " + info.Header.Id);
-				this.DumpElementsCommon( details, aO.Host, info);
+				this.DumpElementsCommon( details, aO, info);
 				if( details.HasFlag( DetailsType.Geometry)) {
 					if( aO.Host as Wall != null)
 						info.Geometry.OutlineNormal	= ExtentionMethods.ToPoint3D( ( aO.Host as Wall).Orientation);
@@ -44,7 +44,7 @@ namespace Solveria.Addon.Element {
 				double aOriRotation = 0;
 				if ( aO.Host != null) {
 					info.Attributes.ParentId	= aO.Host.Id.ToString();
-					aOriRotation	= ( aO.Host as Wall).Orientation.AngleOnPlaneTo( XYZ.BasisX, XYZ.BasisZ);
+					aOriRotation	= ( aO.Host as Wall)?.Orientation.AngleOnPlaneTo( XYZ.BasisX, XYZ.BasisZ) ?? 0;
 				}
 				
 				Transform aTrafo	= Transform.CreateRotation( XYZ.BasisZ, aOriRotation);
@@ -62,7 +62,7 @@ namespace Solveria.Addon.Element {
 				
 				if( details.HasFlag( DetailsType.Placement)) {
 					XYZ aOMiddle	= ( aO.BoundaryRect[0] + aO.BoundaryRect[1]) / 2d;
-					if( aO.Host.Location is LocationCurve) {
+					if( aO.Host?.Location is LocationCurve) {
 						var aLC		= aO.Host.Location as LocationCurve;
 						aOMiddle	= new XYZ( aOMiddle.X, aOMiddle.Y, aLC.Curve.GetEndPoint(0).Z);
 						info.Placement.ObjectLocation	= aOMiddle.DistanceTo( aLC.Curve.GetEndPoint(0));

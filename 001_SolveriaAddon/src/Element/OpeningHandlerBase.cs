@@ -88,7 +88,7 @@ namespace Solveria.Addon.Element {
 				}
 				
 				if( details.HasFlag( DetailsType.Placement)) {
-					if( aOInst.Host.Location is LocationCurve) {
+					if( aOInst.Host?.Location is LocationCurve) {
 						var aLC	= aOInst.Host.Location as LocationCurve;
 						placement.ObjectLocation	= aOInst.HostParameter - aLC.Curve.GetEndParameter(0);
 					} else

@@ -33,10 +33,11 @@ namespace Solveria.Addon.Element {
 					info.Quantities.TopSurface.Gross	= info.Quantities.BottomSurface.Gross;
 					info.Quantities.Volume.Gross		= aGross[1];
 					using (CompoundStructure aCS = aR.RoofType.GetCompoundStructure()) {
+						HashSet<ElementId> aMaterialIds	= new HashSet<ElementId>();
 						if( aCS != null)
 							foreach( CompoundStructureLayer aLayer in aCS.GetLayers()) {
 								ElementId aMaterialId	= aLayer.MaterialId;
-								if( aMaterialId != ElementId.InvalidElementId) {
+								if( aMaterialId != ElementId.InvalidElementId && aMaterialIds.Add( aMaterialId)) {
 									info.Quantities.CompositeQuantities.AddLayer( new TLayerQuantity() { 
 										BuildingMaterialId	= aMaterialId.ToString(),
 										Volume				= Solveria.Common.Utils.CovertToM3( aR.GetMaterialVolume( aMaterialId)),

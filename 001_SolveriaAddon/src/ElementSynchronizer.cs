@@ -207,16 +207,17 @@ namespace Solveria.Addon
                                 {
                                     if (el.TargetElement.ElementId() == eid) // Is this element already recorded?
                                     {
-                                        if (sInfo.IsEnabled())
+                                        // A target whose source has changed is removed here and filed under its new source below
+                                        if (sInfo.IsEnabled() && el.ParentElement.ElementId() == sInfo.ParentElement.ElementId())
                                         {
                                             dict[eid] = sInfo;
+                                            found = true;
                                         }
                                         else
                                         {
                                             dict.Remove(eid);
                                         }
 
-                                        found = true;
                                         break;
                                     }
                                 }
@@ -602,6 +603,12 @@ namespace Solveria.Addon
 
         private double GetElementInclination(Autodesk.Revit.DB.Element element)
         {
+            if (element is FamilyInstance fi)
+            {
+                var up = fi.GetTransform().BasisZ;
+                return Math.Atan2(-up.Y, up.Z); // Turn about the X axis
+            }
+
             return 0; // Ignore everything else for now
         }
 
@@ -610,7 +617,11 @@ namespace Solveria.Addon
         {
             if (element is FamilyInstance fi)
             {
-                return fi.get_Parameter(BuiltInParameter.INSTANCE_LENGTH_PARAM).AsDouble();
+                var par = fi.get_Parameter(BuiltInParameter.INSTANCE_LENGTH_PARAM);
+                if (par != null)
+                {
+                    return par.AsDouble();
+                }
             }
 
             if (element.Location is LocationCurve lc)
@@ -640,7 +651,7 @@ namespace Solveria.Addon
                         cut = fi.get_BoundingBox(null);
                     }
 
-                    val = fi.get_Parameter(BuiltInParameter.FAMILY_TOP_LEVEL_OFFSET_PARAM).AsDouble() - fi.get_Parameter(BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM).AsDouble();
+                    val = (fi.get_Parameter(BuiltInParameter.FAMILY_TOP_LEVEL_OFFSET_PARAM)?.AsDouble() ?? 0) - (fi.get_Parameter(BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM)?.AsDouble() ?? 0);
                     var heightCut = cut.Max.Z - cut.Min.Z;
 
                     if (val < heightCut)
@@ -673,9 +684,8 @@ namespace Solveria.Addon
             if (element is FamilyInstance fi && fi.Host != null)
             {
                 // Don't offset elements on floor levels
-                if (fi.Host.Location != null)
+                if (fi.Host.Location is LocationCurve lc1)
                 {
-                    var lc1 = fi.Host.Location as LocationCurve;
                     portion -= lc1.Curve.GetEndParameter(0);
                 }
 
@@ -772,7 +782,7 @@ namespace Solveria.Addon
 
             if (!IsAlmostEqual(thisRot, rotation))
             {
-                element.Location.Rotate(Line.CreateUnbound(new XYZ(), XYZ.BasisZ), rotation - thisRot);
+                element.Location.Rotate(Line.CreateUnbound(GetElementPosition(element, 0, false, -9999, 0), XYZ.BasisZ), rotation - thisRot);
             }
         }
 
@@ -782,7 +792,7 @@ namespace Solveria.Addon
 
             if (!IsAlmostEqual(thisIncl, inclination))
             {
-                element.Location.Rotate(Line.CreateUnbound(new XYZ(), XYZ.BasisX), inclination);
+                element.Location.Rotate(Line.CreateUnbound(GetElementPosition(element, 0, false, -9999, 0), XYZ.BasisX), inclination - thisIncl);
             }
         }
 
@@ -792,7 +802,14 @@ namespace Solveria.Addon
 
             if (!thisPos.IsAlmostEqualTo(position)) // Precision issues can trigger too extensive updates, caused post sync bump
             {
-                (element.Location as LocationPoint).Point = position;
+                if (element.Location is LocationPoint lp)
+                {
+                    lp.Point = position;
+                }
+                else
+                {
+                    element.Location.Move(position - thisPos);
+                }
             }
         }
 
@@ -803,7 +820,14 @@ namespace Solveria.Addon
             if (!IsAlmostEqual(thisPos.Z, elevation))
             {
                 var newPos = new XYZ(thisPos.X, thisPos.Y, elevation);
-                (element.Location as LocationPoint).Point = newPos;
+                if (element.Location is LocationPoint lp)
+                {
+                    lp.Point = newPos;
+                }
+                else
+                {
+                    element.Location.Move(newPos - thisPos);
+                }
             }
         }
 

@@ -161,11 +161,14 @@ namespace Autodesk.Revit.DB
         internal LocationPoint(Element owner, XYZ point) { Owner = owner; this.point = point; }
         public XYZ Point { get => point; set { point = value; Owner.Changed(); } }
         public double Rotation { get; private set; }
+        /// <summary>The angle turned about the X axis (the inclination).</summary>
+        internal double Tilt { get; private set; }
         public override bool Move(XYZ translation) { Point = point + translation; return true; }
 
         public override bool Rotate(Line axis, double angle)
         {
             Rotation += angle * Math.Sign(axis.Direction.Z);
+            Tilt += angle * Math.Sign(axis.Direction.X);
             Point = Transform.CreateRotationAtPoint(axis.Direction, angle, axis.Origin).OfPoint(point);
             return true;
         }
@@ -304,7 +307,8 @@ namespace Autodesk.Revit.DB
     public class HostObject : Element
     {
         protected ElementId typeId;
-        protected HostObject(Document document, ElementId typeId) : base(document) { this.typeId = typeId; }
+        /// <summary>A floor or roof has a plain location, neither point nor curve (a wall sets its curve).</summary>
+        protected HostObject(Document document, ElementId typeId) : base(document) { this.typeId = typeId; Location = new Location { Owner = this }; }
         public override ElementId GetTypeId() => typeId;
         internal HostObjAttributes HostType => Document.GetElement(typeId) as HostObjAttributes;
         internal double Thickness => HostType?.Thickness ?? 0;
@@ -534,10 +538,15 @@ namespace Autodesk.Revit.DB
             foreach (var id in new[] { BuiltInParameter.INSTANCE_ELEVATION_PARAM, BuiltInParameter.INSTANCE_SILL_HEIGHT_PARAM, BuiltInParameter.LEVEL_PARAM_OFFSET })
                 Add(id, () => Point.Z - LevelElevation, v => Point = new XYZ(Point.X, Point.Y, LevelElevation + (double)v));
             Add(BuiltInParameter.INSTANCE_HEAD_HEIGHT_PARAM, () => Point.Z - LevelElevation + Height);
-            Add(BuiltInParameter.INSTANCE_LENGTH_PARAM, symbol.Width);
             Add(BuiltInParameter.FAMILY_LEVEL_PARAM, StorageType.ElementId, null, null, () => LevelId, v => LevelId = (ElementId)v);
-            Add(BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM, 0.0);
-            Add(BuiltInParameter.FAMILY_TOP_LEVEL_OFFSET_PARAM, 0.0);
+            // A beam has a length, a column its base and top offsets; other instances have neither
+            if (structuralType == StructuralType.Beam)
+                Add(BuiltInParameter.INSTANCE_LENGTH_PARAM, symbol.Width);
+            if (structuralType == StructuralType.Column)
+            {
+                Add(BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM, 0.0);
+                Add(BuiltInParameter.FAMILY_TOP_LEVEL_OFFSET_PARAM, 0.0);
+            }
         }
 
         XYZ Point { get => ((LocationPoint)Location).Point; set => ((LocationPoint)Location).Point = value; }
@@ -560,6 +569,13 @@ namespace Autodesk.Revit.DB
         public XYZ FacingOrientation => facingFlipped ? BaseFacing.Negate() : BaseFacing;
         public XYZ HandOrientation => BaseFacing.CrossProduct(XYZ.BasisZ);
         public bool FacingFlipped => facingFlipped;
+        /// <summary>Hand, facing and up at the point, turned about the X axis by the instance's inclination.</summary>
+        public Transform GetTransform()
+        {
+            var t = Transform.CreateRotation(XYZ.BasisX, ((LocationPoint)Location).Tilt).Multiply(new Transform { BasisX = HandOrientation, BasisY = FacingOrientation });
+            t.Origin = Point;
+            return t;
+        }
         public bool flipFacing() { facingFlipped = !facingFlipped; Changed(); return true; }
         internal double Width => symbol.Width;
         internal double Height => symbol.Height;

@@ -5,6 +5,8 @@ using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using Solveria.Addon;
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Xunit;
 
 namespace Program.Tests
@@ -160,6 +162,80 @@ namespace Program.Tests
             Change(() => post.Location.Move(M(1, 0, 0)));
 
             Assert.Equal(1.2, target.get_Parameter(BuiltInParameter.INSTANCE_ELEVATION_PARAM).AsDouble() * Ft, 9);
+        }
+
+        [Fact]
+        public void HeadingAndInclinationTurnATargetInItsPlaceAndOnlyOnce()
+        {
+            FamilyInstance target = null;
+            Change(() => target = Target(wall, "\"syncHeading\":true,\"syncInclination\":true,\"inclinationOffset\":0.5", M(2, 1, 0)));
+            Start();
+
+            Change(() => wall.Location.Rotate(Line.CreateUnbound(M(1, 0, 0), XYZ.BasisZ), Math.PI / 2));
+            Change(() => wall.Location.Move(M(1, 0, 0)));
+
+            AssertAt(2, 1, 0, target);
+            Assert.True(target.FacingOrientation.IsAlmostEqualTo(wall.Orientation));
+            Assert.True(target.GetTransform().BasisZ.IsAlmostEqualTo(new XYZ(0, -Math.Sin(0.5), Math.Cos(0.5))));
+        }
+
+        [Fact]
+        public void AWallTargetMovesWithItsSource()
+        {
+            Wall other = null;
+            Change(() =>
+            {
+                other = Wall.Create(doc, Line.CreateBound(M(0, 5, 0), M(6, 5, 0)), wall.WallType.Id, level.Id, 3 / Ft, 0, false, false);
+                other.AddParameter("SolveriaUserData", StorageType.String).Set("{\"elementSynchronization\":{\"parentElement\":\"" + wall.Id + "\",\"syncPosition\":1,\"positionOrigin\":0.5,\"positionOffsetY\":5}}");
+            });
+            Start();
+
+            Change(() => wall.Location.Move(M(1, 0, 0)));
+
+            Assert.True(((LocationCurve)other.Location).Curve.GetEndPoint(0).IsAlmostEqualTo(M(4, 5, 0)));
+        }
+
+        [Fact]
+        public void ATargetTakesTheLevelOfASourceHostedByAFloor()
+        {
+            FamilyInstance post = null, target = null;
+            Change(() =>
+            {
+                var corners = new[] { M(0, 0, 0), M(6, 0, 0), M(6, 4, 0), M(0, 4, 0) };
+                var outline = CurveLoop.Create(corners.Select((p, i) => (Curve)Line.CreateBound(p, corners[(i + 1) % 4])).ToList());
+                var layers = new List<CompoundStructureLayer> { new CompoundStructureLayer(0.2 / Ft, MaterialFunctionAssignment.Structure, Material.Create(doc, "Concrete")) };
+                var floor = Floor.Create(doc, new List<CurveLoop> { outline }, new FloorType(doc, "Slab", CompoundStructure.CreateSimpleCompoundStructure(layers)).Id, level.Id);
+                post = doc.Create.NewFamilyInstance(M(2, 2, 0), lamp, floor, level, StructuralType.NonStructural);
+                target = Target(post, "\"syncFloorIndex\":true");
+                target.get_Parameter(BuiltInParameter.FAMILY_LEVEL_PARAM).Set(Level.Create(doc, 3 / Ft).Id);
+            });
+            Start();
+
+            Change(() => post.Location.Move(M(1, 0, 0)));
+
+            Assert.Equal(level.Id, target.LevelId);
+        }
+
+        [Fact]
+        public void ATargetWhoseSourceChangesFollowsTheNewSource()
+        {
+            Wall other = null;
+            FamilyInstance target = null;
+            Change(() =>
+            {
+                other = Wall.Create(doc, Line.CreateBound(M(0, 5, 0), M(6, 5, 0)), wall.WallType.Id, level.Id, 3 / Ft, 0, false, false);
+                target = Target(wall, "\"syncPosition\":1,\"positionOrigin\":0.5");
+            });
+            Start();
+            Change(() =>
+            {
+                target.LookupParameter("SolveriaUserData").Set("{\"elementSynchronization\":{\"parentElement\":\"" + other.Id + "\",\"syncPosition\":1,\"positionOrigin\":0.5}}");
+                target.Location.Move(M(0, 1, 0));
+            });
+
+            Change(() => other.Location.Move(M(1, 0, 0)));
+
+            AssertAt(4, 5, 0, target);
         }
 
         [Fact]

@@ -130,7 +130,12 @@ namespace Autodesk.Revit.DB
     {
         readonly List<Curve> curves = new List<Curve>();
         public static CurveLoop Create(IList<Curve> curves) { var loop = new CurveLoop(); foreach (var c in curves) loop.Append(c); return loop; }
-        public void Append(Curve curve) => curves.Add(curve);
+        /// <summary>Each curve must start where the one before ends, as in Revit.</summary>
+        public void Append(Curve curve)
+        {
+            if (curves.Count > 0 && !curves[curves.Count - 1].GetEndPoint(1).IsAlmostEqualTo(curve.GetEndPoint(0))) throw new ArgumentException("The curve is not contiguous with the curve loop.");
+            curves.Add(curve);
+        }
         public double GetExactLength() => curves.Sum(c => c.Length);
         public bool IsCounterclockwise(XYZ normal) => Newell(Points).DotProduct(normal) > 0;
 

@@ -737,7 +737,9 @@ namespace torderel.Model.Revit
 
             if (!curveArray.IsEmpty)
             {
-                var loop = GetCurveLoopFromCurveArray(curveArray, creapp);
+                // The plane comes from the first polyline, the outline; a hole's edges do not
+                // continue the outline's loop.
+                var loop = GetCurveLoopFromCurveArray(GetCurvesArrayFromPolygon(polygon, creapp)[0], creapp);
                 var plane = loop.GetPlane();
                 SketchPlane sp = SketchPlane.Create(doc, plane);
                 ModelCurveArray modelCurve = credoc.NewModelCurveArray(curveArray, sp);

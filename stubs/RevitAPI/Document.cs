@@ -31,6 +31,7 @@ namespace Autodesk.Revit.DB
             {
                 FamilyCreate = new Creation.FamilyItemFactory(this);
                 OwnerFamily = new Family(this, Title, BuiltInCategory.OST_GenericModel);
+                FamilyManager = new FamilyManager(Title);
             }
             ActiveView = new View(this, "{3D}");
         }
@@ -42,6 +43,7 @@ namespace Autodesk.Revit.DB
         public Creation.Document Create { get; }
         public Creation.FamilyItemFactory FamilyCreate { get; }
         public Family OwnerFamily { get; }
+        public FamilyManager FamilyManager { get; }
         public Settings Settings { get; } = new Settings();
         public View ActiveView { get; set; }
         public Element GetElement(ElementId id) => id != null && byId.TryGetValue(id, out var e) ? e : null;

@@ -482,6 +482,37 @@ namespace Autodesk.Revit.DB
         public ISet<ElementId> GetFamilySymbolIds() => new HashSet<ElementId>(symbolIds);
     }
 
+    /// <summary>
+    /// A family document's types (at first one, named after the document), each with its values of the family's
+    /// parameters; Set writes the current type's. The template is not read, so it defines no parameter.
+    /// </summary>
+    public class FamilyManager
+    {
+        readonly List<FamilyParameter> parameters = new List<FamilyParameter>();
+        internal FamilyManager(string name) { CurrentType = new FamilyType(name); Types.Append(CurrentType); }
+        public FamilyTypeSet Types { get; } = new FamilyTypeSet();
+        public FamilyType CurrentType { get; set; }
+        public FamilyParameter get_Parameter(string name) => parameters.FirstOrDefault(p => p.Definition.Name == name);
+        public void Set(FamilyParameter familyParameter, int value) => Put(familyParameter, value);
+        public void Set(FamilyParameter familyParameter, double value) => Put(familyParameter, value);
+        public void Set(FamilyParameter familyParameter, string value) => Put(familyParameter, value);
+        void Put(FamilyParameter familyParameter, object value) => CurrentType.values[familyParameter ?? throw new ArgumentNullException(nameof(familyParameter))] = value;
+    }
+
+    public class FamilyParameter
+    {
+        public Definition Definition { get; }
+    }
+
+    public class FamilyType
+    {
+        internal readonly Dictionary<FamilyParameter, object> values = new Dictionary<FamilyParameter, object>();
+        internal FamilyType(string name) { Name = name; }
+        public string Name { get; }
+    }
+
+    public class FamilyTypeSet : ApiArray<FamilyType> { }
+
     /// <summary>A type of a family, sized by its width and height parameters (a box as deep as it is wide).</summary>
     public class FamilySymbol : ElementType
     {

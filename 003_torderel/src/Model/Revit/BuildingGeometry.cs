@@ -668,14 +668,17 @@ namespace torderel.Model.Revit
                         else
                             throw new Exception("Material not found");
 
-                        foreach (var id in loadFamilyDoc.OwnerFamily.GetFamilySymbolIds())
+                        // A family document keeps its types in its FamilyManager, not as symbols
+                        // (those exist only once loaded), so each type is made current and set.
+                        var familyManager = loadFamilyDoc.FamilyManager;
+                        foreach (FamilyType familyType in familyManager.Types)
                         {
-                            var typeElem = targetDoc.GetElement(id);
-                            typeElem.LookupParameter(GetAnchorPcsParamName()).Set(polygon.AnchorDensity);
-                            typeElem.LookupParameter(GetAnchorParamName()).Set(GetAnchorNameById(polygon.SandwichDefinitionId));
-                            double vol = (typeElem.GetMaterialVolume(Utils.FindElementIdByName<Material>(targetDoc, $"ETICS_{polygon.AnchorDensity}")));
+                            familyManager.CurrentType = familyType;
+                            familyManager.Set(familyManager.get_Parameter(GetAnchorPcsParamName()), polygon.AnchorDensity);
+                            familyManager.Set(familyManager.get_Parameter(GetAnchorParamName()), GetAnchorNameById(polygon.SandwichDefinitionId));
+                            double vol = (arextrusion.GetMaterialVolume(materID));
                             double volFromCalculation = vol / EXTRUSION;
-                            typeElem.LookupParameter(GetAreaParamName()).Set(volFromCalculation);
+                            familyManager.Set(familyManager.get_Parameter(GetAreaParamName()), volFromCalculation);
                         }
                     }
                     else

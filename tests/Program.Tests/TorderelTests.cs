@@ -256,12 +256,12 @@ namespace Program.Tests
             Assert.Equal(0.6, anchor.Nrk);
 
             var nrks = new List<double>();
-            foreach (double user in new[] { 0.4, 0.5, 0.8, 0 })
+            foreach (double user in new[] { 0.4, 0.5, 0.8, 0, -0.2 })
             {
                 sandwich.NrkUser = user;
                 nrks.Add(anchor.Nrk);
             }
-            Assert.Equal(new[] { 0.4, 0.5, 0.6, 0.6 }, nrks);
+            Assert.Equal(new[] { 0.4, 0.5, 0.6, 0.6, 0.6 }, nrks);
             sandwich.NrkUser = 0.3;
             sandwich.SelectedAnchor = sandwich.Anchors[1];
             Assert.Equal(0.3, sandwich.Anchors[1].Nrk);

@@ -63,9 +63,9 @@ namespace torderel.ViewModel
             set
             {
                 nrkUser = value;
-                // Zero means no user value, and Nrk goes back to InSituForce. With no anchor
+                // Zero or less means no user value, and Nrk goes back to InSituForce. With no anchor
                 // selected, only the stored value changes.
-                if ((SelectedAnchor != null) && (nrkUser != 0) && (nrkUser < SelectedAnchor.InSituForce))
+                if ((SelectedAnchor != null) && (nrkUser > 0) && (nrkUser < SelectedAnchor.InSituForce))
                 {
                     SelectedAnchor.Nrk = nrkUser;
                 }

@@ -563,6 +563,10 @@ namespace torderel.Model.Revit
                     if (id != ElementId.InvalidElementId)
                     {
                         var symbol = doc.GetElement(id) as FamilySymbol;
+                        if (!symbol.IsActive)
+                        {
+                            symbol.Activate();
+                        }
                         var familyInstance = doc.Create.NewFamilyInstance(new XYZ(), symbol, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
                         placedIstances.Add(familyInstance);
                     }

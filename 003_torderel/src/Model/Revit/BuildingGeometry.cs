@@ -563,6 +563,10 @@ namespace torderel.Model.Revit
                     if (id != ElementId.InvalidElementId)
                     {
                         var symbol = doc.GetElement(id) as FamilySymbol;
+                        if (!symbol.IsActive)
+                        {
+                            symbol.Activate();
+                        }
                         var familyInstance = doc.Create.NewFamilyInstance(new XYZ(), symbol, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
                         placedIstances.Add(familyInstance);
                     }
@@ -668,14 +672,17 @@ namespace torderel.Model.Revit
                         else
                             throw new Exception("Material not found");
 
-                        foreach (var id in loadFamilyDoc.OwnerFamily.GetFamilySymbolIds())
+                        // A family document keeps its types in its FamilyManager, not as symbols
+                        // (those exist only once loaded), so each type is made current and set.
+                        var familyManager = loadFamilyDoc.FamilyManager;
+                        foreach (FamilyType familyType in familyManager.Types)
                         {
-                            var typeElem = targetDoc.GetElement(id);
-                            typeElem.LookupParameter(GetAnchorPcsParamName()).Set(polygon.AnchorDensity);
-                            typeElem.LookupParameter(GetAnchorParamName()).Set(GetAnchorNameById(polygon.SandwichDefinitionId));
-                            double vol = (typeElem.GetMaterialVolume(Utils.FindElementIdByName<Material>(targetDoc, $"ETICS_{polygon.AnchorDensity}")));
+                            familyManager.CurrentType = familyType;
+                            familyManager.Set(familyManager.get_Parameter(GetAnchorPcsParamName()), polygon.AnchorDensity);
+                            familyManager.Set(familyManager.get_Parameter(GetAnchorParamName()), GetAnchorNameById(polygon.SandwichDefinitionId));
+                            double vol = (arextrusion.GetMaterialVolume(materID));
                             double volFromCalculation = vol / EXTRUSION;
-                            typeElem.LookupParameter(GetAreaParamName()).Set(volFromCalculation);
+                            familyManager.Set(familyManager.get_Parameter(GetAreaParamName()), volFromCalculation);
                         }
                     }
                     else
@@ -737,7 +744,9 @@ namespace torderel.Model.Revit
 
             if (!curveArray.IsEmpty)
             {
-                var loop = GetCurveLoopFromCurveArray(curveArray, creapp);
+                // The plane comes from the first polyline, the outline; a hole's edges do not
+                // continue the outline's loop.
+                var loop = GetCurveLoopFromCurveArray(GetCurvesArrayFromPolygon(polygon, creapp)[0], creapp);
                 var plane = loop.GetPlane();
                 SketchPlane sp = SketchPlane.Create(doc, plane);
                 ModelCurveArray modelCurve = credoc.NewModelCurveArray(curveArray, sp);

@@ -217,28 +217,6 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void ATargetWhoseSourceChangesFollowsTheNewSource()
-        {
-            Wall other = null;
-            FamilyInstance target = null;
-            Change(() =>
-            {
-                other = Wall.Create(doc, Line.CreateBound(M(0, 5, 0), M(6, 5, 0)), wall.WallType.Id, level.Id, 3 / Ft, 0, false, false);
-                target = Target(wall, "\"syncPosition\":1,\"positionOrigin\":0.5");
-            });
-            Start();
-            Change(() =>
-            {
-                target.LookupParameter("SolveriaUserData").Set("{\"elementSynchronization\":{\"parentElement\":\"" + other.Id + "\",\"syncPosition\":1,\"positionOrigin\":0.5}}");
-                target.Location.Move(M(0, 1, 0));
-            });
-
-            Change(() => other.Location.Move(M(1, 0, 0)));
-
-            AssertAt(4, 5, 0, target);
-        }
-
-        [Fact]
         public void NestedUpdatesStopAtTheThirdLevelAndRestartWithTheNextChange()
         {
             var chain = new FamilyInstance[4];
@@ -261,8 +239,10 @@ namespace Program.Tests
             AssertAt(5, 2, 0, chain[2]);
         }
 
-        [Fact]
-        public void AnUndoReportedByTheHostReReadsTheSyncData()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ATargetWhoseSourceChangesFollowsTheNewSourceAfterItsUpdateOrAnUndo(bool undo)
         {
             Wall other = null;
             FamilyInstance target = null;
@@ -272,9 +252,19 @@ namespace Program.Tests
                 target = Target(wall, "\"syncPosition\":1,\"positionOrigin\":0.5");
             });
             Start();
-            Change(() => target.LookupParameter("SolveriaUserData").Set("{\"elementSynchronization\":{\"parentElement\":\"" + other.Id + "\",\"syncPosition\":1,\"positionOrigin\":0.5}}"));
+            Change(() =>
+            {
+                target.LookupParameter("SolveriaUserData").Set("{\"elementSynchronization\":{\"parentElement\":\"" + other.Id + "\",\"syncPosition\":1,\"positionOrigin\":0.5}}");
+                if (!undo)
+                {
+                    target.Location.Move(M(0, 1, 0)); // A geometry change, which the updater sees
+                }
+            });
 
-            doc.ReportUndoRedo(UndoOperation.TransactionUndone);
+            if (undo)
+            {
+                doc.ReportUndoRedo(UndoOperation.TransactionUndone);
+            }
             Change(() => other.Location.Move(M(1, 0, 0)));
 
             AssertAt(4, 5, 0, target);

@@ -322,7 +322,7 @@ namespace Autodesk.Revit.DB
 
     public static class HostObjectUtils
     {
-        /// <summary>References to the exterior or interior side face of a wall; other hosts have none.</summary>
+        /// <summary>References to the exterior or interior side face of a wall; other hosts are refused.</summary>
         public static IList<Reference> GetSideFaces(HostObject hostObject, ShellLayerType side) => hostObject is Wall ? new List<Reference> { new Reference(hostObject, hostObject.SideFaceIndex(side)) } : throw new ArgumentException("The host object is not a wall.");
         /// <summary>References to the top face of a floor or roof.</summary>
         public static IList<Reference> GetTopFaces(HostObject hostObject) => new List<Reference> { new Reference(hostObject, hostObject.SideFaceIndex(ShellLayerType.Exterior)) };

@@ -18,7 +18,7 @@ namespace torderel
         /// <summary>
         /// Converts metres back to Revit's internal length (feet), the inverse of ToMeters.
         /// </summary>
-        public static double ToInches(double meters)
+        public static double ToFeet(double meters)
         {
             return meters / METERS_PER_FOOT;
         }

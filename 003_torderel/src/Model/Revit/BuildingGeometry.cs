@@ -840,9 +840,9 @@ namespace torderel.Model.Revit
         private XYZ GetXYZ(Point point)
         {
             return new XYZ(
-                Utils.ToInches(point.X),
-                Utils.ToInches(point.Y),
-                Utils.ToInches(point.Z)
+                Utils.ToFeet(point.X),
+                Utils.ToFeet(point.Y),
+                Utils.ToFeet(point.Z)
                 );
         }
 

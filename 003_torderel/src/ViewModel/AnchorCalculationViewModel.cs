@@ -38,16 +38,16 @@ namespace torderel.ViewModel
 
         public ObservableCollection<string> GetTerrains()
         {
-            string[] cities;
-            AnchorComputer.AC_GetTerrainCategoryList( out cities );
-            return new ObservableCollection<string>(cities.Select(s => ToCP1250(s)));
+            string[] terrains;
+            AnchorComputer.AC_GetTerrainCategoryList( out terrains );
+            return new ObservableCollection<string>(terrains.Select(s => ToCP1250(s)));
         }
 
         public ObservableCollection<string> GetWinds()
         {
-            string[] cities;
-            AnchorComputer.AC_GetWindAreaCategoryList( out cities );
-            return new ObservableCollection<string>(cities.Select( s => ToCP1250(s)));
+            string[] winds;
+            AnchorComputer.AC_GetWindAreaCategoryList( out winds );
+            return new ObservableCollection<string>(winds.Select( s => ToCP1250(s)));
         }
 
         /// <summary>

@@ -51,11 +51,11 @@ namespace torderel.ViewModel
                     // The height is divided by 1000 before it is passed, e.g. 12500 becomes 12.5.
                     buildingGeometry.SetConditions( SelectedWindIndex, SelectedTerrainIndex, ( TerrainHeight / 1000 ), 0, 0, 0, 0);
 						
-                    string gdl = buildingGeometry.GetXmlString();
+                    string inputXml = buildingGeometry.GetXmlString();
 
-                    string pys = AnchorCalculation.ComputeAnchors( gdl, GetCalculationStandard() );
+                    string resultXml = AnchorCalculation.ComputeAnchors( inputXml, GetCalculationStandard() );
 
-                    buildingGeometry.SetDataFromXmlString( pys );
+                    buildingGeometry.SetDataFromXmlString( resultXml );
 
                     buildingGeometry.LoadSandwichDefinitions( Sandwiches );
 
@@ -101,8 +101,8 @@ namespace torderel.ViewModel
 					buildingGeometry.LoadFaces(Walls);
                     buildingGeometry.SetConditions( SelectedWindIndex, SelectedTerrainIndex, ( TerrainHeight / 1000 ), 0, 0, 0, 0);
 						
-                    string gdl = buildingGeometry.GetXmlString();
-                    AnchorCalculation.GenerateReport(gdl, GetCalculationStandard());
+                    string inputXml = buildingGeometry.GetXmlString();
+                    AnchorCalculation.GenerateReport(inputXml, GetCalculationStandard());
                 }
                 catch(Exception ex)
                 {
@@ -522,9 +522,9 @@ namespace torderel.ViewModel
 
             // create schemas
             ObservableCollection<AnchorSchema> loaded = new ObservableCollection<AnchorSchema>();
-            foreach(int schma in allSchemas)
+            foreach(int schema in allSchemas)
             {
-                loaded.Add(GetSchema(schma));
+                loaded.Add(GetSchema(schema));
             }
             // update list of schemas
             Schemas = loaded;

@@ -147,9 +147,7 @@ namespace Solveria.Addon
         /// <returns></returns>
         internal ElementFilter GetElementFilter()
         {
-            ElementMulticlassFilter filter = new ElementMulticlassFilter(new List<Type> { typeof(Wall), typeof(FamilyInstance), typeof(Floor), typeof(RoofBase) });
-
-            return filter;
+            return new ElementMulticlassFilter(new List<Type> { typeof(Wall), typeof(FamilyInstance), typeof(Floor), typeof(RoofBase) });
         }
 
         /// <summary>
@@ -531,8 +529,7 @@ namespace Solveria.Addon
         private double VectAngle(XYZ b, XYZ a = null)
         {
             if (a == null) a = new XYZ();
-            double dx = b.X - a.X;
-            return Math.Atan2(b.Y - a.Y, dx);
+            return Math.Atan2(b.Y - a.Y, b.X - a.X);
         }
 
         private bool IsElementFlipped(Autodesk.Revit.DB.Element element)
@@ -717,7 +714,7 @@ namespace Solveria.Addon
                     }
 
                     double offset = 0;
-                    if (reference != -9999) // Default Position
+                    if (reference != (int)TPositionReference.EReference) // Default Position
                     {
                         offset = (50 - reference) * width / 100; // Save lines calculation by assuming that 0 is wall exterior face. In such case, 50 is this line
                         if (flipped)
@@ -782,7 +779,7 @@ namespace Solveria.Addon
 
             if (!IsAlmostEqual(thisRot, rotation))
             {
-                element.Location.Rotate(Line.CreateUnbound(GetElementPosition(element, 0, false, -9999, 0), XYZ.BasisZ), rotation - thisRot);
+                element.Location.Rotate(Line.CreateUnbound(GetElementPosition(element, 0, false, (int)TPositionReference.EReference, 0), XYZ.BasisZ), rotation - thisRot);
             }
         }
 
@@ -792,13 +789,13 @@ namespace Solveria.Addon
 
             if (!IsAlmostEqual(thisIncl, inclination))
             {
-                element.Location.Rotate(Line.CreateUnbound(GetElementPosition(element, 0, false, -9999, 0), XYZ.BasisX), inclination - thisIncl);
+                element.Location.Rotate(Line.CreateUnbound(GetElementPosition(element, 0, false, (int)TPositionReference.EReference, 0), XYZ.BasisX), inclination - thisIncl);
             }
         }
 
         private void SetElementPosition(Autodesk.Revit.DB.Element element, XYZ position)
         {
-            var thisPos = GetElementPosition(element, 0, false, -9999, 0);
+            var thisPos = GetElementPosition(element, 0, false, (int)TPositionReference.EReference, 0);
 
             if (!thisPos.IsAlmostEqualTo(position)) // Precision issues can trigger too extensive updates, caused post sync bump
             {
@@ -815,7 +812,7 @@ namespace Solveria.Addon
 
         private void SetElementElevation(Autodesk.Revit.DB.Element element, double elevation)
         {
-            var thisPos = GetElementPosition(element, 0, false, -9999, 0);
+            var thisPos = GetElementPosition(element, 0, false, (int)TPositionReference.EReference, 0);
 
             if (!IsAlmostEqual(thisPos.Z, elevation))
             {

@@ -39,24 +39,24 @@ namespace Solveria.Addon.Element
       DumpElementsCommon(details, ho, info);
     }
 
-    public void DumpElementsCommon(DetailsType details, Autodesk.Revit.DB.Element ho, TElementInfo info)
+    public void DumpElementsCommon(DetailsType details, Autodesk.Revit.DB.Element element, TElementInfo info)
     {
-      info.Header.FloorIndex = ho.LevelId.IntegerValue;
-      if (ho.GroupId.IntegerValue != -1)
+      info.Header.FloorIndex = element.LevelId.IntegerValue;
+      if (element.GroupId.IntegerValue != -1)
       {
-        info.Header.GroupId = ho.GroupId.IntegerValue;
+        info.Header.GroupId = element.GroupId.IntegerValue;
       }
-      if (ho.DemolishedPhaseId.IntegerValue != -1)
+      if (element.DemolishedPhaseId.IntegerValue != -1)
       {
         info.Header.RenovationStatus = TRenovationStatus.Demolished;
-        info.Header.RenovationFilterId = ho.DemolishedPhaseId.IntegerValue;
+        info.Header.RenovationFilterId = element.DemolishedPhaseId.IntegerValue;
       }
 
       if (details.HasFlag(DetailsType.UserData))
       {
         UserDataStorage storage = new UserDataStorage(baseHandler.App.ActiveUIDocument.Document);
 
-        info.UserData.Set(storage.ReadData(ho));
+        info.UserData.Set(storage.ReadData(element));
 
         using (var properties = info.UserData.GetProperties())
         {

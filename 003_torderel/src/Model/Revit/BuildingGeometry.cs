@@ -105,7 +105,7 @@ namespace torderel.Model.Revit
                     var polygon = new Polygon();
                     // Walls whose type matches a sandwich definition carry the type id. All other
                     // walls get 0 and become wind-load zones.
-                    polygon.SandwichDefinitionId = IsSandwichAnchors(hostObject.GetTypeId()) ? hostObject.GetTypeId().IntegerValue : DEFAULT_SANDWICH_ID; ;
+                    polygon.SandwichDefinitionId = IsSandwichAnchors(hostObject.GetTypeId()) ? hostObject.GetTypeId().IntegerValue : DEFAULT_SANDWICH_ID;
                     polygon.Polylines = new List<Polyline>();
                     polygon.Normal = GetPoint(faceNormal);
 
@@ -375,7 +375,7 @@ namespace torderel.Model.Revit
         IEnumerable<HostObject> GetWallNeighbours(HostObject wall)
         {
             // This expects the wall to have a LocationCurve.
-            var locationCurve = (wall as Element).Location as LocationCurve;
+            var locationCurve = wall.Location as LocationCurve;
             for (int i = 0; i < 2; i++)
             {
                 // Both ends of the location curve, 0 and 1, are checked. A wall joined at both
@@ -508,7 +508,7 @@ namespace torderel.Model.Revit
                         }
                         // This becomes true once any instance is placed, and it is the method's
                         // return value.
-                        trueAreaCalculated |= true;
+                        trueAreaCalculated = true;
                         fSymbol.Name = famName;
                         var fI = doc.Create.NewFamilyInstance(new XYZ(), fSymbol, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
                         fI.Name = famName;
@@ -587,7 +587,6 @@ namespace torderel.Model.Revit
                 // Any id above 0 selects the anchor template. Id 0 selects the wind-load template.
                 loadFamilyDoc = app.NewFamilyDocument(GetFamilyPath(polygon.SandwichDefinitionId > 0));
                 var famCreat = loadFamilyDoc.FamilyCreate;
-                var faView = loadFamilyDoc.ActiveView;
                 var creapp = app.Create;
                 Extrusion arextrusion = null;
                 using (Transaction popiskaTransaction = new Transaction(loadFamilyDoc))
@@ -680,7 +679,7 @@ namespace torderel.Model.Revit
                             familyManager.CurrentType = familyType;
                             familyManager.Set(familyManager.get_Parameter(GetAnchorPcsParamName()), polygon.AnchorDensity);
                             familyManager.Set(familyManager.get_Parameter(GetAnchorParamName()), GetAnchorNameById(polygon.SandwichDefinitionId));
-                            double vol = (arextrusion.GetMaterialVolume(materID));
+                            double vol = arextrusion.GetMaterialVolume(materID);
                             double volFromCalculation = vol / EXTRUSION;
                             familyManager.Set(familyManager.get_Parameter(GetAreaParamName()), volFromCalculation);
                         }
@@ -759,7 +758,7 @@ namespace torderel.Model.Revit
                     view.SetElementOverrides(ele.Id, settings);
                     elementIds.Add(ele.Id);
                 }
-                Group myGroup = credoc.NewGroup(elementIds);
+                credoc.NewGroup(elementIds);
             }
         }
         private CurveLoop GetCurveLoopFromCurveArray(CurveArray curveArray, Autodesk.Revit.Creation.Application creapp)

@@ -62,7 +62,6 @@ namespace torderel.Model.Revit
                     uidoc.ActiveView = current;
                     uidoc.RefreshActiveView();
                     uidoc.RequestViewChange(current);
-                    IList<UIView> uiviews = uidoc.GetOpenUIViews();
                     UIView uiv = uidoc.GetOpenUIViews().Where(x => x.ViewId == scheduleView.Id).FirstOrDefault();
                     // Closes the schedule window that the activation left open.
                     if(uiv != null) uiv.Close();

@@ -68,7 +68,7 @@ namespace Program.Tests
 
         static void AssertClose(double expected, double actual) => Assert.Equal(expected, actual, 6);
 
-        // Job 10: the wall's exterior face with the window as a hole, the joined neighbour's face as its own outline.
+        // The wall's exterior face with the window as a hole, the joined neighbour's face as its own outline.
         [Fact]
         public void LoadFaces_ReadsWallWithWindowHoleAndJoinedNeighbour()
         {
@@ -94,7 +94,7 @@ namespace Program.Tests
             AssertClose(10, neighbour.Max(p => p.X));
         }
 
-        // Job 9: geometry as XML string and file, read back with outlines and holes kept; a missing file is an error.
+        // Geometry as XML string and file, read back with outlines and holes kept; a missing file is an error.
         [Fact]
         public void XmlExchange_RoundTripsThroughStringAndFile()
         {
@@ -126,7 +126,7 @@ namespace Program.Tests
             Assert.Contains(missing, error.Message);
         }
 
-        // Job 11: each polygon becomes one group of coloured model lines, one line per edge.
+        // Each polygon becomes one group of coloured model lines, one line per edge.
         [Fact]
         public void SketchWallFace_DrawsOneGroupPerPolygon()
         {
@@ -141,7 +141,7 @@ namespace Program.Tests
             Assert.All(groups.SelectMany(g => g.GetMemberIds()), id => Assert.IsType<ModelCurve>(model.Doc.GetElement(id)));
         }
 
-        // Job 12: the library's lists, and a computation whose results are read back into the geometry.
+        // The library's lists, and a computation whose results are read back into the geometry.
         [Fact]
         public void Lists_AndComputeAnchors_ReadBackLoadsAndDensities()
         {
@@ -163,7 +163,7 @@ namespace Program.Tests
             Assert.All(polygons, p => Assert.True(p.AnchorDensity > 0));
         }
 
-        // Job 8: with the report on, the computation writes a report into the reports folder and opens it.
+        // With the report on, the computation writes a report into the reports folder and opens it.
         [Fact]
         public void GenerateReport_WritesReportAndOpensIt()
         {
